@@ -382,7 +382,7 @@ namespace H5SDK.QuotaModule.ViewModel
             {
                 // 菜单ID为11116时使用BrowserMarketID，否则使用CurMainMenuID
                 int marketId = 11116 == Database.CurMainMenuID ? Database.BrowserMarketID : Database.CurMainMenuID;
-                MarketBelong market = GlobalData.GetMarketBelongInfo(XmlGrobal.marketBelongList, marketId);
+                MarketBelong market = GlobalData.GetMarketBelongInfo(XmlGlobal.marketBelongList, marketId);
                 if (market == null)
                 {
                     card.IsInOptional = false;
@@ -399,7 +399,7 @@ namespace H5SDK.QuotaModule.ViewModel
                     return;
                 }
 
-                ObservableCollection<Stock> optionStocks = Database.OptionStockList[plateName];
+                ObservableCollection<CCERStock> optionStocks = Database.OptionStockList[plateName];
                 // 通过ProductCode判断商品是否在自选状态中
                 card.IsInOptional = optionStocks.Any(s => s.ProdCode == card.Stock.ProdCode);
             }

@@ -60,7 +60,7 @@ namespace H5SDK.QuotaModule.Control.View
 			{
 				// 获取当前市场的自选列表
 				int currentMarketId = (11116 == Database.CurMainMenuID) ? Database.BrowserMarketID : Database.CurMainMenuID;
-				var marketBelong = GlobalData.GetMarketBelongInfo(XmlGrobal.marketBelongList, currentMarketId);
+				var marketBelong = GlobalData.GetMarketBelongInfo(XmlGlobal.marketBelongList, currentMarketId);
 				
 				if (marketBelong == null) return;
 				
@@ -96,7 +96,7 @@ namespace H5SDK.QuotaModule.Control.View
 			{
 				// 获取当前市场信息
 				int currentMarketId = (11116 == Database.CurMainMenuID) ? Database.BrowserMarketID : Database.CurMainMenuID;
-				var marketBelong = GlobalData.GetMarketBelongInfo(XmlGrobal.marketBelongList, currentMarketId);
+				var marketBelong = GlobalData.GetMarketBelongInfo(XmlGlobal.marketBelongList, currentMarketId);
 				
 				if (marketBelong == null)
 				{
@@ -135,7 +135,7 @@ namespace H5SDK.QuotaModule.Control.View
 					// 添加到自选
 					if (!optionalStocks.Any(s => s.ProdCode == CurrCardModel.Stock.ProdCode))
 					{
-						optionalStocks.Add(CurrCardModel.Stock);
+						optionalStocks.Add((CCERStock)CurrCardModel.Stock);
 						CurrCardModel.IsInOptional = true;
 						
 						// 保存自选数据

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using COM.Layout;
+using DB.Database;
+using H5SDK.QuotaModule.View;
+
+namespace H5SDK.QuotaModule.Example
+{
+    /// <summary>One window showing the module's screens one at a time, as the client does.</summary>
+    public class MainWindow : Window
+    {
+        private readonly List<Screen> screens = new List<Screen>();
+        private readonly ContentControl content = new ContentControl();
+        private readonly TextBlock status = new TextBlock { Margin = new Thickness(4) };
+        private Screen current;
+
+        public MainWindow()
+        {
+            Title = "H5SDK.QuotaModule example host";
+            Width = 1280;
+            Height = 760;
+
+            // The product cards browse the markets of menu 11111.
+            screens.Add(new Screen("商品卡片", 0, 11116,
+                () => new ProductCardGridCtrl(),
+                ctrl => ((ProductCardGridCtrl)ctrl).ShowGridEvent(),
+                ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
+
+            StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
+            foreach (Screen screen in screens)
+            {
+                Button button = new Button { Content = screen.Title, Margin = new Thickness(2), Padding = new Thickness(8, 2, 8, 2) };
+                button.Click += (s, e) => Show(screen);
+                menu.Children.Add(button);
+            }
+            DockPanel root = new DockPanel();
+            DockPanel.SetDock(menu, Dock.Top);
+            DockPanel.SetDock(status, Dock.Bottom);
+            root.Children.Add(menu);
+            root.Children.Add(status);
+            root.Children.Add(content);
+            Content = root;
+
+            LayoutOperation.CurLayout.curPluginIdChanged += CurPluginIdChanged;
+            Database.OnQuoteStockChangeEvent += (stock, args) => Dispatcher.BeginInvoke(new Action(ShowStatus));
+            Show(screens[0]);
+        }
+
+        private void Show(Screen screen)
+        {
+            if (current == screen)
+            {
+                return;
+            }
+            if (current != null)
+            {
+                current.Hide(current.Control);
+            }
+            Database.CurMainMenuID = screen.MenuId;
+            Database.BrowserMarketID = 11111;
+            if (screen.Control == null)
+            {
+                screen.Control = screen.Create();
+            }
+            content.Content = screen.Control;
+            current = screen;
+            screen.Show(screen.Control);
+            ShowStatus();
+        }
+
+        /// <summary>The module asks for a plugin: show its screen, or name a plugin of the client's own.</summary>
+        private void CurPluginIdChanged()
+        {
+            int pluginId = LayoutOperation.CurLayout.CurPluginId;
+            Screen screen = screens.Find(s => s.PluginId == pluginId && pluginId != 0);
+            if (screen != null)
+            {
+                Show(screen);
+            }
+            ShowStatus();
+        }
+
+        private void ShowStatus()
+        {
+            status.Text = string.Format("菜单 {0}    插件 {1}    当前商品 {2}", Database.CurMainMenuID, LayoutOperation.CurLayout.CurPluginId,
+                Database.QuoteStock == null ? "-" : Database.QuoteStock.ProdCode + " " + Database.QuoteStock.ProdName);
+        }
+
+        private class Screen
+        {
+            public Screen(string title, int pluginId, int menuId, Func<FrameworkElement> create, Action<FrameworkElement> show, Action<FrameworkElement> hide)
+            {
+                Title = title;
+                PluginId = pluginId;
+                MenuId = menuId;
+                Create = create;
+                Show = show;
+                Hide = hide;
+            }
+
+            public string Title { get; }
+            public int PluginId { get; }
+            public int MenuId { get; }
+            public Func<FrameworkElement> Create { get; }
+            public Action<FrameworkElement> Show { get; }
+            public Action<FrameworkElement> Hide { get; }
+            public FrameworkElement Control { get; set; }
+        }
+    }
+}
