@@ -1,13 +1,13 @@
-using LANVOVIK.Controls.BizHelper;
-using LANVOVIK.Controls.CONST;
-using LANVOVIK.Controls.UIHelp;
-using Alnonex.Framework.H5Service;
+using CBGEX.Controls.BizHelper;
+using CBGEX.Controls.CONST;
+using CBGEX.Controls.UIHelp;
+using Hundsun.Framework.H5Service;
 using DB.Database;
 using H5SDK.Connection;
 using H5SDK.QuotaModule.Base;
 using H5SDK.QuotaModule.Control.View;
-using TORREBEX.WPF.Controls;
-using TORREBEX.WPF.Core;
+using HSUCF.WPF.Controls;
+using HSUCF.WPF.Core;
 using Microsoft.Win32;
 using COM.Layout;
 using COM.Model;
@@ -26,7 +26,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using LANVOVIK.Controls;
+using CBGEX.Controls;
 
 namespace H5SDK.QuotaModule.View
 {
@@ -137,7 +137,7 @@ namespace H5SDK.QuotaModule.View
 
             #region 版块菜单
 
-            if (LANVOVIKConfig.UseBlock == false)
+            if (CBGEXConfig.UseBlock == false)
             {
                 // With a single plate, its sub-markets become flat tabs sorted by key using the
                 // default culture-sensitive string comparison. Each tab's Tag is the sub-market
@@ -283,24 +283,24 @@ namespace H5SDK.QuotaModule.View
             // Any entrust type other than Sell is priced and raised as a buy.
             switch (entrustType)
             {
-                case EntrustType.Buy:
+                case EntrustType.Buyin:
                     // Buy uses the offer side and sell uses the bid side. The last price and
                     // previous close are passed as the further price candidates.
-                    decimal buyprice = PriceHelper.GetPrice(stock.OfferGroup, EntrustType.Buy, new[] { stock.LastPx, stock.PreclosePrice });
+                    decimal buyprice = PriceHelper.GetPrice(stock.OfferGroup, EntrustType.Buyin, new[] { stock.LastPx, stock.PreclosePrice });
                     if (onBuyClick != null)
                     {
                         onBuyClick(buyprice);
                     }
                     break;
-                case EntrustType.Sell:
-                    decimal sellprice = PriceHelper.GetPrice(stock.BidGroup, EntrustType.Sell, new[] { stock.LastPx, stock.PreclosePrice });
+                case EntrustType.Sellout:
+                    decimal sellprice = PriceHelper.GetPrice(stock.BidGroup, EntrustType.Sellout, new[] { stock.LastPx, stock.PreclosePrice });
                     if (onSellClick != null)
                     {
                         onSellClick(sellprice);
                     }
                     break;
                 default:
-                    decimal price = PriceHelper.GetPrice(stock.OfferGroup, EntrustType.Buy, new[] { stock.LastPx, stock.PreclosePrice });
+                    decimal price = PriceHelper.GetPrice(stock.OfferGroup, EntrustType.Buyin, new[] { stock.LastPx, stock.PreclosePrice });
                     if (onBuyClick != null)
                     {
                         onBuyClick(price);
@@ -603,11 +603,11 @@ namespace H5SDK.QuotaModule.View
             }
             else if (temp.Tag.ToString() == "QuickBuy")
             {
-                ShowQuickEntrust(EntrustType.Buy);
+                ShowQuickEntrust(EntrustType.Buyin);
             }
             else if (temp.Tag.ToString() == "QuickSell")
             {
-                ShowQuickEntrust(EntrustType.Sell);
+                ShowQuickEntrust(EntrustType.Sellout);
             }
             else if (temp.Tag.ToString() == "CellSetting")
             {

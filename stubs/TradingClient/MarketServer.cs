@@ -12,6 +12,7 @@ using COM.Model;
 using DB.Database;
 using H5SDK.Connection;
 using Hundsun.Framework.H5Common;
+using Hundsun.Framework.H5Service;
 
 namespace TradingClient
 {
@@ -124,6 +125,12 @@ namespace TradingClient
         public static ProductDef Product(string code)
         {
             return Market.Products.FirstOrDefault(p => p.Code == code);
+        }
+
+        /// <summary>The user's custom board, or null.</summary>
+        public static BoardDef CustomBoard(string userId, string boardId)
+        {
+            return userId == Market.UserId ? Market.CustomBoards.FirstOrDefault(b => b.Id == boardId) : null;
         }
 
         public static MarketDef MarketOf(string mic)
@@ -250,7 +257,27 @@ namespace TradingClient
             Database.OptionBoardList.Clear();
             foreach (BoardDef def in Market.CustomBoards)
             {
-                Database.OptionBoardList[def.Id] = NewBoard(def, "CS");
+                Board board = NewBoard(def, "CS");
+                Database.OptionBoardList[def.Id] = board;
+                Database.OptionStockList[def.Name] = new ObservableCollection<CCERStock>(board.StockList);
+            }
+
+            // The caches hold each product's snapshot and follow its changes.
+            foreach (ProductDef product in Market.Products)
+            {
+                RefreshCache(product.Code);
+            }
+            QuoteChanged -= RefreshCache;
+            QuoteChanged += RefreshCache;
+        }
+
+        private static void RefreshCache(string code)
+        {
+            ProductDef product = Product(code);
+            SpotData spot = H5ServiceCaller.GetSpotQuoteOne(code, MarketOf(product.Market).MarketNo);
+            foreach (Stock stock in SnapShotCaches.Instance.AllstockInfoList.Where(s => s.ProdCode == code))
+            {
+                SnapShotCaches.Instance.copy(stock, spot);
             }
         }
 

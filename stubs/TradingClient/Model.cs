@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 
@@ -152,6 +153,14 @@ namespace COM.Model
 
         public static List<CCERStock> T2StockInfoList { get; set; } = new List<CCERStock>();
 
+        private static IList<MenuItem> allSystemBoardItem;
+
+        /// <summary>The menu items of the system boards (made on first use).</summary>
+        public static IList<MenuItem> AllSystemBoardItem
+        {
+            get { return allSystemBoardItem ?? (allSystemBoardItem = new List<MenuItem>()); }
+        }
+
         public static Dictionary<string, ObservableCollection<CodeName>> AllCDList { get; set; } = new Dictionary<string, ObservableCollection<CodeName>>();
 
         public static MarketBelong GetMarketBelongInfo(List<MarketBelong> marketBelongList, int menuId)
@@ -201,6 +210,26 @@ namespace COM.Model
         public KeyEventArgs keyEvent { get; set; }
 
         public Key curKey { get; set; }
+    }
+
+    /// <summary>One open order of today, as the quote panel lists it.</summary>
+    public class EntrustInfoModel : NotifyModel
+    {
+        public int Index { get => Get<int>(); set => Set(value); }
+        public string MarketID { get => Get<string>(); set => Set(value); }
+        public string TradeAccount { get => Get<string>(); set => Set(value); }
+        public decimal EntrustPrice { get => Get<decimal>(); set => Set(value); }
+        public decimal EntrustAmount { get => Get<decimal>(); set => Set(value); }
+        public decimal BusinessAmount { get => Get<decimal>(); set => Set(value); }
+        public decimal RemainQuantity { get => Get<decimal>(); set => Set(value); }
+        public decimal EntrustNo { get => Get<decimal>(); set => Set(value); }
+        public string EntrustTime { get => Get<string>(); set => Set(value); }
+        public string EntrustWay { get => Get<string>(); set => Set(value); }
+        public string EntrustDirection { get => Get<string>(); set => Set(value); }
+        public string ProdCode { get => Get<string>(); set => Set(value); }
+        public string ProdName { get => Get<string>(); set => Set(value); }
+        public string EntrustStatus { get => Get<string>(); set => Set(value); }
+        public bool IsCanCrossDelist { get => Get<bool>(); set => Set(value); }
     }
 
     /// <summary>A code and the name shown for it (areas, project types).</summary>

@@ -148,6 +148,62 @@ namespace Eirt.Continuous.T2
 
 namespace COM.T2
 {
+    /// <summary>The user's custom boards on the trading server.</summary>
+    public static class T2Operate
+    {
+        public static bool RenameUserCustomBoard(string userId, string boardId, string newName, ref string outMsg)
+        {
+            BoardDef board = MarketServer.CustomBoard(userId, boardId);
+            if (board == null)
+            {
+                outMsg = "板块不存在";
+                return false;
+            }
+            board.Name = newName;
+            return true;
+        }
+
+        public static bool RemoveUserCustomBoard(string userId, string boardId, ref string outMsg)
+        {
+            BoardDef board = MarketServer.CustomBoard(userId, boardId);
+            if (board == null)
+            {
+                outMsg = "板块不存在";
+                return false;
+            }
+            MarketServer.Market.CustomBoards.Remove(board);
+            return true;
+        }
+
+        /// <summary>Creates a board; its new id, or null when it cannot be made.</summary>
+        public static string AddUserCustomBoard(string userId, string rootUserId, string name, int sort, ref string outMsg)
+        {
+            if (userId != MarketServer.Market.UserId || MarketServer.Market.CustomBoards.Any(b => b.Name == name))
+            {
+                outMsg = "板块名称已存在";
+                return null;
+            }
+            string id = "CB" + (MarketServer.Market.CustomBoards.Count + 1).ToString("00");
+            while (MarketServer.Market.CustomBoards.Any(b => b.Id == id))
+            {
+                id += "0";
+            }
+            MarketServer.Market.CustomBoards.Add(new BoardDef { Id = id, Name = name, Sort = sort, MarketPlate = MarketServer.Market.Markets[0].Mic + ".OTH" });
+            return id;
+        }
+
+        public static bool RemoveStockUserCustomBoard(string userId, string boardId, string boardCode, string prodCode, ref string boardIdOut)
+        {
+            BoardDef board = MarketServer.CustomBoard(userId, boardId);
+            if (board == null || !board.Products.Remove(prodCode))
+            {
+                return false;
+            }
+            boardIdOut = board.Id;
+            return true;
+        }
+    }
+
     public static class T2Helper
     {
         private static readonly Dictionary<string, string> Directions = new Dictionary<string, string> { { "1", "买入" }, { "2", "卖出" } };

@@ -56,7 +56,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// This rebuilds the whole context menu whenever the button's Loaded event fires. It also
         /// resets the caption to the block name, which discards a submenu choice made earlier.
         /// </summary>
-        private void bt_block_Loaded(object sender, RoutedEventArgs e)
+        private void HsButton_Loaded(object sender, RoutedEventArgs e)
         {
             HsButton bt = sender as HsButton;
             var block = bt.Tag;
@@ -112,30 +112,30 @@ namespace H5SDK.QuotaModule.Control.View
             menuChangedCall.Invoke(marketMenu, null);
         }
 
-        private void bt_block_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        private void HsButton_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             // Marking the event handled stops the default right-click opening. The menu opens only
             // through the click handlers.
             e.Handled = true;
         }      
 
-        private void tb_block_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void blockctrl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // When Tag is null, a press on the text opens the dropdown menu instead of passing the
             // press on.
             if (Tag == null)
             {
                 e.Handled = true;
-                HsButton bt = TreeHelper.FindChild<HsButton>(this, "bt_block");
+                HsButton bt = TreeHelper.FindChild<HsButton>(this, "HsButton");
                 HsButton_Click(bt, null);
             }
         }
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
             Border bd = e.Source as Border;
-            // Presses that come from the "bd_unenable" border are swallowed. Presses from any
+            // Presses that come from the "backGroung" border are swallowed. Presses from any
             // other border go through.
-            if (bd != null && bd.Name == "bd_unenable")
+            if (bd != null && bd.Name == "backGroung")
             {
                 e.Handled = true;
             }

@@ -13,10 +13,9 @@ using HSUCF.WPF.Controls;
 using COM.XmlOperate;
 using DB.Database;
 using H5SDK.Connection;
-using H5SDK.QuotaModule.CustomizeControl.View;
 using System.Windows.Threading;
 using System.Timers;
-using LANVOVIK.Controls.UIHelp;
+using CBGEX.Controls.UIHelp;
 using System.Windows.Media.Animation;
 using H5SDK.QuotaModule.Base;
 
@@ -35,7 +34,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// <summary>
         /// 交易时间
         /// </summary>
-        public List<Alnonex.Framework.H5Common.TradeSection> TradeSectList;
+        public List<Hundsun.Framework.H5Common.TradeSection> TradeSectList;
 
         System.Timers.Timer loadTimer;
 
@@ -411,7 +410,7 @@ namespace H5SDK.QuotaModule.Control.View
             SortTimer.Enabled = true;
             // SortSpan is in seconds and the timer interval is in milliseconds. For example, 3
             // becomes 3000.
-            SortTimer.Interval = LANVOVIKConfig.SortSpan * 1000;
+            SortTimer.Interval = CBGEXConfig.SortSpan * 1000;
 
 
             // loadTimer debounces scrolling. Each scroll event restarts it, so isScrollChanged
@@ -529,7 +528,7 @@ namespace H5SDK.QuotaModule.Control.View
                 //添加锁定判断使用，防止两个委托表被打开
                 if (!LoadingHelper.IsLock)
                 {
-                    Window win = new LANVOVIK.Controls.Dialog.View.WinHangTrade(stock, BuySellFlag, true, 0, true, decimal.Zero, null);
+                    Window win = new CBGEX.Controls.Dialog.View.WinHangTrade(stock, BuySellFlag, true, 0, true, decimal.Zero, null);
                     win.Owner = Application.Current.MainWindow;
                     win.ShowDialog();
                 }

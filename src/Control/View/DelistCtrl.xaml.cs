@@ -1,4 +1,3 @@
-using CBGEX.Controls.ColumnSelected.Method;
 using CBGEX.Controls.Dialog.View;
 using CBGEX.Controls.UIHelp;
 using COM.Layout;

@@ -9,7 +9,7 @@ using HSUCF.Communication;
 using HSUCF.WPF.Core;
 using COM.Model;
 using COM.T2;
-using EIRT.Controls.Dialog.View;
+using CBGEX.Controls.Dialog.View;
 using COM.XmlOperate;
 using System.Windows.Threading;
 using Eirt.Continuous.T2;

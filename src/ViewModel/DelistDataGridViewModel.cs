@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using COM.Model;
+
+namespace H5SDK.QuotaModule.ViewModel
+{
+    /// <summary>
+    /// The delist screen's view model: the quotation view model's market, plate and watchlist lists,
+    /// the buy/sell delist tab, and the area, project-type and issue-year filters.
+    /// </summary>
+    public class DelistDataGridViewModel : QuotationGridViewModel
+    {
+        /// <summary>The delist tab's direction flag ("0" none, "1" sell delist, "2" buy delist).</summary>
+        public string selectItemFlag { get; set; }
+
+        /// <summary>The products of a market, plate or watchlist, kept to the given areas, project types and issue years.</summary>
+        public List<CCERStock> SelectStockCodeList(string typeName, string typeCode, List<string> strAreaCode, List<string> strProjectType, string strCCERStartDate, string strCCEREndDate)
+        {
+            IEnumerable<CCERStock> stocks = SelectStockCodeList(typeName, typeCode);
+            if (strAreaCode != null && strAreaCode.Count > 0)
+            {
+                stocks = stocks.Where(q => strAreaCode.Contains(q.AreaCode));
+            }
+            if (strProjectType != null && strProjectType.Count > 0)
+            {
+                stocks = stocks.Where(q => strProjectType.Contains(q.ProjectType));
+            }
+            if (!string.IsNullOrEmpty(strCCERStartDate))
+            {
+                stocks = stocks.Where(q => string.Compare(q.IssuedYear, strCCERStartDate, StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+            if (!string.IsNullOrEmpty(strCCEREndDate))
+            {
+                stocks = stocks.Where(q => string.Compare(q.IssuedYear, strCCEREndDate, StringComparison.OrdinalIgnoreCase) <= 0);
+            }
+            return stocks.ToList();
+        }
+    }
+}
