@@ -378,8 +378,21 @@ namespace H5SDK.QuotaModule.View
         /// </summary>
         public override void ShowGridEvent()
         {
+            // Publishes this menu's plates, which the grids' pushes are checked against.
+            this.ViewModel.SetCurrentSourceData();
             this.buy_delistdatagrid.RegeditDataGridEvent();
             this.sell_delistdatagrid.RegeditDataGridEvent();
+        }
+
+        /// <summary>
+        /// 关闭订阅
+        /// </summary>
+        public override void HideGridEvent()
+        {
+            this.buy_delistdatagrid.UnRegeditDatagridEvent();
+            this.sell_delistdatagrid.UnRegeditDatagridEvent();
+            this.buy_delistdatagrid.ClearDisplayStockAndUnsub();
+            this.sell_delistdatagrid.ClearDisplayStockAndUnsub();
         }
 
         /// <summary>
