@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using COM.Layout;
+using COM.Model;
 using DB.Database;
 using H5SDK.QuotaModule.View;
 
@@ -27,6 +28,8 @@ namespace H5SDK.QuotaModule.Example
                 () => new ProductCardGridCtrl(),
                 ctrl => ((ProductCardGridCtrl)ctrl).ShowGridEvent(),
                 ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
+            // The listing report subscribes when created and unsubscribes when the window closes.
+            screens.Add(new Screen("挂牌报价", 0, 11114, () => new ReportMainCtrl(), ctrl => { }, ctrl => { }));
 
             StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (Screen screen in screens)
@@ -35,6 +38,15 @@ namespace H5SDK.QuotaModule.Example
                 button.Click += (s, e) => Show(screen);
                 menu.Children.Add(button);
             }
+            // The market status as the client receives it; the listing report pauses outside trading.
+            CheckBox trading = new CheckBox { Content = "交易中", IsChecked = GlobalData.marketStatus == 1, Margin = new Thickness(8, 4, 2, 2) };
+            trading.Click += (s, e) =>
+            {
+                GlobalData.marketStatus = trading.IsChecked == true ? 1 : 0;
+                (screens.Find(x => x.Control is ReportMainCtrl)?.Control as ReportMainCtrl)?.OnMarketStatusChanged(GlobalData.marketStatus);
+            };
+            menu.Children.Add(trading);
+            Closed += (s, e) => (screens.Find(x => x.Control is ReportMainCtrl)?.Control as ReportMainCtrl)?.MainCloseEvent();
             DockPanel root = new DockPanel();
             DockPanel.SetDock(menu, Dock.Top);
             DockPanel.SetDock(status, Dock.Bottom);
