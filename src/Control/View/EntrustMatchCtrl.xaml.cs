@@ -49,6 +49,9 @@ namespace H5SDK.QuotaModule.Control.View
 		{
 			if (this.ViewModel != null)
 			{
+				// The panel refreshes before this control's Loaded: take the title from the Tag first,
+				// so the query goes out for this list's direction.
+				DataGridLoaded(this, null);
 				this.ViewModel.RefreshEntrustData();
 			}
 		}
@@ -66,6 +69,7 @@ namespace H5SDK.QuotaModule.Control.View
 			ssDataGrid.MouseDoubleClick += ssDataGrid_MouseDoubleClick;
 			ssDataGrid.SelectionChanged -= ssDataGrid_SelectionChanged;
 			ssDataGrid.SelectionChanged += ssDataGrid_SelectionChanged;
+			ViewModel.StartAutoRefresh();
 		}
 
 		public void UnRegeditDatagridEvent()
@@ -76,9 +80,8 @@ namespace H5SDK.QuotaModule.Control.View
 			// 清理ViewModel资源
 			if (this.ViewModel != null)
 			{
-				// The view model is disposed but stays as the DataContext. Calling
-				// RegeditDataGridEvent again will not create a new one.
-				this.ViewModel.Dispose();
+				// The timer stops while the list is hidden; RegeditDataGridEvent starts it again.
+				this.ViewModel.StopAutoRefresh();
 			}
 		}
 

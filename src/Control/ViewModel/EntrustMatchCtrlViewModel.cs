@@ -29,7 +29,6 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         private string title = BUYHEADER;
         private DispatcherTimer refreshTimer;
         private int refreshInterval = 5; // 默认5秒刷新一次
-        private Visibility loadingVisibility = Visibility.Hidden;
         #endregion
 
         #region PUBLIC PROPERTYS
@@ -161,13 +160,17 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         public bool IsLoading
         {
             get => GetValue(() => IsLoading);
-            set => SetValue(() => IsLoading, value);
+            set
+            {
+                SetValue(() => IsLoading, value);
+                OnPropertyChanged("LoadingVisibility");
+            }
         }
 
         /// <summary>
         /// 加载提示显示
         /// </summary>
-        public Visibility LoadingVisibility => loadingVisibility;
+        public Visibility LoadingVisibility => IsLoading ? Visibility.Visible : Visibility.Hidden;
 
         #endregion
 
@@ -290,8 +293,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // Direction code 1 queries buy orders and 2 queries sell orders, chosen by the list's
             // current Title.
             int entrustDirection = this.Title == BUYHEADER ? 1 : 2;
-            // With no selected commodity, nothing is sent and IsLoading stays true. Later timer
-            // ticks then skip refreshing until something resets it.
+            // With no selected commodity nothing is sent, which ends the loading state as a failed
+            // send does.
             if (DB.Database.Database.QuoteStock != null)
             {
                 bool isSend = Eirt.Continuous.T2.T2Service.QueryTodayOrder(TotalCallback, 1, entrustDirection, DB.Database.Database.QuoteStock.ProdCode);
@@ -299,6 +302,10 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 {
                     IsLoading = false;
                 }
+            }
+            else
+            {
+                IsLoading = false;
             }
         }
 
