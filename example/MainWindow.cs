@@ -27,6 +27,13 @@ namespace H5SDK.QuotaModule.Example
                 () => new ProductCardGridCtrl(),
                 ctrl => ((ProductCardGridCtrl)ctrl).ShowGridEvent(),
                 ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
+            // The quote panel (plugin 1006) is made with the window, as the client's layout holds it, so it
+            // hears the first plugin change; shown from the menu it becomes the current plugin.
+            EntrustMatchDataGrid entrustMatch = new EntrustMatchDataGrid();
+            screens.Add(new Screen("报价面板", 1006, 0,
+                () => entrustMatch,
+                ctrl => { LayoutOperation.CurLayout.CurPluginId = 1006; ((EntrustMatchDataGrid)ctrl).ShowGridEvent(); },
+                ctrl => ((EntrustMatchDataGrid)ctrl).HideGridEvent()));
 
             StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (Screen screen in screens)
