@@ -30,6 +30,13 @@ namespace H5SDK.QuotaModule.Example
                 ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
             // The listing report subscribes when created and unsubscribes when the window closes.
             screens.Add(new Screen("挂牌报价", 0, 11114, () => new ReportMainCtrl(), ctrl => { }, ctrl => { }));
+            // The quote panel (plugin 1006) is made with the window, as the client's layout holds it, so it
+            // hears the first plugin change; shown from the menu it becomes the current plugin.
+            EntrustMatchDataGrid entrustMatch = new EntrustMatchDataGrid();
+            screens.Add(new Screen("报价面板", 1006, 0,
+                () => entrustMatch,
+                ctrl => { LayoutOperation.CurLayout.CurPluginId = 1006; ((EntrustMatchDataGrid)ctrl).ShowGridEvent(); },
+                ctrl => ((EntrustMatchDataGrid)ctrl).HideGridEvent()));
 
             StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (Screen screen in screens)
@@ -70,7 +77,11 @@ namespace H5SDK.QuotaModule.Example
             {
                 current.Hide(current.Control);
             }
-            Database.CurMainMenuID = screen.MenuId;
+            // A plugin panel (menu id 0) leaves the client's main menu as it is.
+            if (screen.MenuId != 0)
+            {
+                Database.CurMainMenuID = screen.MenuId;
+            }
             Database.BrowserMarketID = 11111;
             if (screen.Control == null)
             {
