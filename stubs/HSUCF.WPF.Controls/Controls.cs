@@ -14,7 +14,15 @@ namespace HSUCF.WPF.Controls
 
     public class HsListBox : ListBox { }
 
-    public class HsDataGrid : DataGrid { }
+    /// <summary>A data grid whose header and row heights are numbers (the client's theme sets them), as the module's row counts read them.</summary>
+    public class HsDataGrid : DataGrid
+    {
+        public HsDataGrid()
+        {
+            ColumnHeaderHeight = 28;
+            RowHeight = 22;
+        }
+    }
 
     public class HsTabControl : TabControl { }
 

@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Text.Json.Serialization;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
@@ -237,6 +238,7 @@ namespace COM.Model
     {
         public string Code { get; set; }
 
+        [JsonPropertyName("name")]
         public string ShowName { get; set; }
     }
 }

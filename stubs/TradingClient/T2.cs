@@ -192,13 +192,15 @@ namespace COM.T2
             return id;
         }
 
+        /// <summary>Takes the product off the board (one added on the client only is not on it); false for an unknown board.</summary>
         public static bool RemoveStockUserCustomBoard(string userId, string boardId, string boardCode, string prodCode, ref string boardIdOut)
         {
             BoardDef board = MarketServer.CustomBoard(userId, boardId);
-            if (board == null || !board.Products.Remove(prodCode))
+            if (board == null)
             {
                 return false;
             }
+            board.Products.Remove(prodCode);
             boardIdOut = board.Id;
             return true;
         }
