@@ -16,7 +16,7 @@ namespace H5SDK.QuotaModule.Controller
 
         public string BoardName { get; set; }
 
-        /// <summary>The entries the tab's split button lists.</summary>
+        /// <summary>The entries the tab's split button lists (a custom board: the watchlist plates and their management entry).</summary>
         public ObservableCollection<string> OptionalTabItems { get; set; }
     }
 }

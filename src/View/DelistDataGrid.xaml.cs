@@ -292,7 +292,8 @@ namespace H5SDK.QuotaModule.View
                     MarketCode = board.MarketCode,
                     BoardId = board.BoardId,
                     BoardName = board.BoardName,
-                    BoardType = "CS"
+                    BoardType = "CS",
+                    OptionalTabItems = ViewModel.OptionalTabItems
                 };
                 item.Tag = board.MarketCode;
                 item.DataContext = tag;
@@ -1261,7 +1262,8 @@ namespace H5SDK.QuotaModule.View
                                 MarketCode = board.MarketCode,
                                 BoardId = board.BoardId,
                                 BoardName = board.BoardName,
-                                BoardType = "CS"
+                                BoardType = "CS",
+                                OptionalTabItems = ViewModel.OptionalTabItems
                             };
                             item.Tag = board.MarketCode;
                             item.DataContext = tag;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using COM.Model;
+using DB.Database;
 
 namespace H5SDK.QuotaModule.ViewModel
 {
@@ -14,10 +15,23 @@ namespace H5SDK.QuotaModule.ViewModel
         /// <summary>The delist tab's direction flag ("0" none, "1" sell delist, "2" buy delist).</summary>
         public string selectItemFlag { get; set; }
 
-        /// <summary>The products of a market, plate or watchlist, kept to the given areas, project types and issue years.</summary>
+        /// <summary>
+        /// The products of a market, plate, system board or watchlist, kept to the given areas, project
+        /// types and issue years. A system board tab passes "SS.market.boardId..." as typeCode, the
+        /// board id third, as the client's board keys are read elsewhere (SystemBoardList by board id).
+        /// </summary>
         public List<CCERStock> SelectStockCodeList(string typeName, string typeCode, List<string> strAreaCode, List<string> strProjectType, string strCCERStartDate, string strCCEREndDate)
         {
-            IEnumerable<CCERStock> stocks = SelectStockCodeList(typeName, typeCode);
+            IEnumerable<CCERStock> stocks;
+            string[] codes = (typeCode ?? string.Empty).Split('.');
+            if (codes[0] == "SS" && codes.Length > 2 && Database.SystemBoardList.ContainsKey(codes[2]))
+            {
+                stocks = Database.SystemBoardList[codes[2]].StockList;
+            }
+            else
+            {
+                stocks = SelectStockCodeList(typeName, typeCode);
+            }
             if (strAreaCode != null && strAreaCode.Count > 0)
             {
                 stocks = stocks.Where(q => strAreaCode.Contains(q.AreaCode));
