@@ -1,4 +1,7 @@
+using CBGEX.Controls.Dialog.View;
 using HSUCF.WPF.Controls;
+using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 namespace H5SDK.QuotaModule.View
 {
@@ -42,6 +45,44 @@ namespace H5SDK.QuotaModule.View
                     bt_deletePlate.IsEnabled = true;
                 }
             }
+        }
+
+        private void bt_newPlate_Click(object sender, RoutedEventArgs e)
+        {
+            CustomTempAdd wnd = new CustomTempAdd();
+            wnd.Owner = this;
+            wnd.ExistsNameList = ViewModel.PlateNames.ToList();
+            if (wnd.ShowDialog() == true)
+            {
+                ViewModel.NewPlate(wnd.NewName);
+            }
+        }
+
+        private void bt_setPlateName_Click(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel.SelectedPlate == null)
+            {
+                return;
+            }
+            SetPlateNameWnd wnd = new SetPlateNameWnd();
+            wnd.Owner = this;
+            wnd.TemplateName = ViewModel.SelectedPlate;
+            wnd.ExistsNameList = ViewModel.PlateNames.ToList();
+            if (wnd.ShowDialog() == true)
+            {
+                ViewModel.RenamePlate(wnd.TemplateName);
+            }
+        }
+
+        private void bt_deletePlate_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.DeletePlate();
+        }
+
+        private void bt_Determine_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.Apply();
+            DialogResult = true;
         }
     }
 }
