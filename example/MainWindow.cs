@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using COM.Layout;
 using DB.Database;
 using H5SDK.QuotaModule.View;
+using HSUCF.WPF.Core;
 
 namespace H5SDK.QuotaModule.Example
 {
@@ -12,7 +13,9 @@ namespace H5SDK.QuotaModule.Example
     public class MainWindow : Window
     {
         private readonly List<Screen> screens = new List<Screen>();
-        private readonly ContentControl content = new ContentControl();
+        // Screens stay in the window once made and are hidden when left, as the client keeps its
+        // plugins: a screen's Loaded builds it, once.
+        private readonly Grid content = new Grid();
         private readonly TextBlock status = new TextBlock { Margin = new Thickness(4) };
         private Screen current;
 
@@ -27,6 +30,11 @@ namespace H5SDK.QuotaModule.Example
                 () => new ProductCardGridCtrl(),
                 ctrl => ((ProductCardGridCtrl)ctrl).ShowGridEvent(),
                 ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
+            // The delist screen shows the listing/delisting menu's markets with its column group.
+            screens.Add(new Screen("摘牌", 0, 11114,
+                CreateDelist,
+                ctrl => ((DelistDataGrid)ctrl).ShowGridEvent(),
+                ctrl => ((DelistDataGrid)ctrl).HideGridEvent()));
 
             StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (Screen screen in screens)
@@ -63,8 +71,12 @@ namespace H5SDK.QuotaModule.Example
             if (screen.Control == null)
             {
                 screen.Control = screen.Create();
+                content.Children.Add(screen.Control);
             }
-            content.Content = screen.Control;
+            foreach (UIElement child in content.Children)
+            {
+                child.Visibility = child == screen.Control ? Visibility.Visible : Visibility.Collapsed;
+            }
             current = screen;
             screen.Show(screen.Control);
             ShowStatus();
@@ -80,6 +92,22 @@ namespace H5SDK.QuotaModule.Example
                 Show(screen);
             }
             ShowStatus();
+        }
+
+        private FrameworkElement CreateDelist()
+        {
+            DelistDataGrid grid = new DelistDataGrid("HangDelistDatagrid", 11114);
+            // Quick buy / sell hand the price to the client's order entry; here it is shown.
+            grid.RegeditQuickBuySell(price => MessageBox.Show(this, "快速买入 " + price.ToString("0.00")),
+                price => MessageBox.Show(this, "快速卖出 " + price.ToString("0.00")));
+            // Refresh asks the client to reload: the screen's lists are read again from the caches
+            // and the data-ready message makes it reload its current tab.
+            grid.RequestParentMethod += () =>
+            {
+                grid.InitialQuotationData(11114);
+                UcfContext.EventAggregator.Publish(true, false, "H5InitSuccess");
+            };
+            return grid;
         }
 
         private void ShowStatus()
