@@ -350,7 +350,7 @@ namespace H5SDK.QuotaModule
                             try
                             {
                                 //打开
-                                System.Diagnostics.Process.Start(filePath);
+                                System.Diagnostics.Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
                             }
                             catch (Exception ex)
                             {

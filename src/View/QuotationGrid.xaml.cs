@@ -616,6 +616,7 @@ namespace H5SDK.QuotaModule.View
             else if (temp.Tag.ToString() == "DeleteOption")
             {
                 addToCustomQuotation();
+                XMLOperate.Instance.SaveOptionalStock(Database.OptionStockList);
             }
             else if (temp.Tag.ToString() == "QuoteSet")
             {

@@ -692,11 +692,11 @@ namespace H5SDK.QuotaModule.Control.View
 
                         if (ViewModel.CurSortDirection == System.ComponentModel.ListSortDirection.Ascending)
                         {
-                            ViewModel.SetDataGridSort(sortName, 0, firstrow, count);
+                            ViewModel.SetDataGridSort(sortName, 0, count, firstrow);
                         }
                         else if (ViewModel.CurSortDirection == System.ComponentModel.ListSortDirection.Descending)
                         {
-                            ViewModel.SetDataGridSort(sortName, 1, firstrow, count);
+                            ViewModel.SetDataGridSort(sortName, 1, count, firstrow);
                         }
                     }
                 }

@@ -532,7 +532,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             var defStock = this.StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
             if (defStock!=null)
             {
-                this.StockDataSource.Remove(defStock);
+                this.StockSourceBefSort.Remove(defStock);
             }
         }
 
