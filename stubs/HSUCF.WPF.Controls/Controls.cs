@@ -14,7 +14,19 @@ namespace HSUCF.WPF.Controls
 
     public class HsListBox : ListBox { }
 
-    public class HsDataGrid : DataGrid { }
+    /// <summary>
+    /// The client's quote grid: fixed header and row heights (the module counts rows by them) and no
+    /// new-row placeholder (every row is a product).
+    /// </summary>
+    public class HsDataGrid : DataGrid
+    {
+        static HsDataGrid()
+        {
+            CanUserAddRowsProperty.OverrideMetadata(typeof(HsDataGrid), new FrameworkPropertyMetadata(false));
+            ColumnHeaderHeightProperty.OverrideMetadata(typeof(HsDataGrid), new FrameworkPropertyMetadata(30.0));
+            RowHeightProperty.OverrideMetadata(typeof(HsDataGrid), new FrameworkPropertyMetadata(22.0));
+        }
+    }
 
     public class HsTabControl : TabControl { }
 

@@ -70,6 +70,7 @@ namespace Hundsun.Framework.H5Service
             { "BusinessAmount", "business_amount" }, { "BusinessBalance", "business_balance" },
             { "Amplitude", "amplitude" }, { "WavgPx", "wavg_px" }, { "EntrustRate", "entrust_rate" },
             { "EntrustDiff", "entrust_diff" }, { "BuyOnePic", "bid_px1" }, { "SellOnePic", "offer_px1" },
+            { "BuyOneAmount", "bid_amount1" }, { "SellOneAmount", "offer_amount1" }, { "BuyPic", "bid_px" }, { "SellPic", "offer_px" },
             { "BuyAmount", "bid_size" }, { "SellAmount", "offer_size" }, { "UpPrice", "up_px" }, { "DownPrice", "down_px" }
         };
     }
