@@ -16,6 +16,8 @@ namespace H5SDK.QuotaModule.Example
             MarketServer.Load(MarketServer.DefaultPath);
             Database.OptionStockList["我的自选"] = new ObservableCollection<CCERStock>(
                 SnapShotCaches.Instance.AllstockInfoList.OfType<CCERStock>().Where(s => s.ProdCode == "CCER1001" || s.ProdCode == "CEA2401"));
+            // The user may trade listings: the grids' quick buy / sell entries show.
+            GlobalData.IsListingTrade = true;
             new MainWindow().Show();
         }
     }

@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using COM.Layout;
+using COM.Model;
 using DB.Database;
+using H5SDK.QuotaModule.Base;
+using HSUCF.WPF.Core;
 using H5SDK.QuotaModule.View;
 
 namespace H5SDK.QuotaModule.Example
@@ -12,7 +16,7 @@ namespace H5SDK.QuotaModule.Example
     public class MainWindow : Window
     {
         private readonly List<Screen> screens = new List<Screen>();
-        private readonly ContentControl content = new ContentControl();
+        private readonly Grid content = new Grid();
         private readonly TextBlock status = new TextBlock { Margin = new Thickness(4) };
         private Screen current;
 
@@ -27,6 +31,13 @@ namespace H5SDK.QuotaModule.Example
                 () => new ProductCardGridCtrl(),
                 ctrl => ((ProductCardGridCtrl)ctrl).ShowGridEvent(),
                 ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
+
+            // The quotation screens: the client creates QuotationGrid(column group, menu id); its Loaded
+            // loads the menu's markets and builds the market menu, so the host only shows and hides it.
+            AddQuotation("买卖价格", 11111, "SaleDatagrid");
+            AddQuotation("连续竞价", 11112, "ContinuDatagrid");
+            AddQuotation("间断交易", 11113, "DisContinuDatagrid");
+            AddQuotation("全部市场", 11116, "SaleDatagrid");
 
             StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (Screen screen in screens)
@@ -44,6 +55,7 @@ namespace H5SDK.QuotaModule.Example
             Content = root;
 
             LayoutOperation.CurLayout.curPluginIdChanged += CurPluginIdChanged;
+            PreviewKeyDown += HotKey;
             Database.OnQuoteStockChangeEvent += (stock, args) => Dispatcher.BeginInvoke(new Action(ShowStatus));
             Show(screens[0]);
         }
@@ -57,17 +69,50 @@ namespace H5SDK.QuotaModule.Example
             if (current != null)
             {
                 current.Hide(current.Control);
+                current.Control.Visibility = Visibility.Collapsed;
             }
             Database.CurMainMenuID = screen.MenuId;
             Database.BrowserMarketID = 11111;
+            // Each screen is created once and stays loaded; switching only hides and shows it.
             if (screen.Control == null)
             {
                 screen.Control = screen.Create();
+                content.Children.Add(screen.Control);
             }
-            content.Content = screen.Control;
+            screen.Control.Visibility = Visibility.Visible;
             current = screen;
             screen.Show(screen.Control);
             ShowStatus();
+        }
+
+        private void AddQuotation(string title, int menuId, string columnGroup)
+        {
+            screens.Add(new Screen(title, 0, menuId,
+                () =>
+                {
+                    QuotationGrid grid = new QuotationGrid(columnGroup, menuId);
+                    grid.RegeditQuickBuySell(price => QuickEntrust("快速买入", price), price => QuickEntrust("快速卖出", price));
+                    return grid;
+                },
+                ctrl => ((QuotationBase)ctrl).ShowGridEvent(),
+                ctrl => ((QuotationBase)ctrl).HideGridEvent()));
+        }
+
+        /// <summary>The client's order entry, opened with the price the screen hands on.</summary>
+        private void QuickEntrust(string direction, decimal price)
+        {
+            string product = Database.QuoteStock == null ? "" : Database.QuoteStock.ProdCode + " " + Database.QuoteStock.ProdName + "  ";
+            MessageBox.Show(this, product + "价格 " + price, direction);
+        }
+
+        /// <summary>The client's hot keys: the navigation keys go to the shown screen as MarketKey messages.</summary>
+        private void HotKey(object sender, KeyEventArgs e)
+        {
+            if (current == null || !(e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.PageUp || e.Key == Key.PageDown || e.Key == Key.Left || e.Key == Key.Right))
+            {
+                return;
+            }
+            UcfContext.EventAggregator.Publish(new MarketKey { pluginName = current.Control.Name, keyEvent = e, curKey = e.Key }, false, "HotKey");
         }
 
         /// <summary>The module asks for a plugin: show its screen, or name a plugin of the client's own.</summary>
