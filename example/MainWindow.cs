@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using COM.Layout;
 using COM.Model;
 using DB.Database;
+using H5SDK.QuotaModule.Base;
 using H5SDK.QuotaModule.View;
 using HSUCF.WPF.Core;
 
@@ -31,6 +33,17 @@ namespace H5SDK.QuotaModule.Example
                 () => new ProductCardGridCtrl(),
                 ctrl => ((ProductCardGridCtrl)ctrl).ShowGridEvent(),
                 ctrl => ((ProductCardGridCtrl)ctrl).HideGridEvent()));
+            // The quotation screens: the client creates QuotationGrid(column group, menu id); its Loaded
+            // loads the menu's markets and builds the market menu, so the host only shows and hides it.
+            AddQuotation("买卖价格", 11111, "SaleDatagrid");
+            AddQuotation("连续竞价", 11112, "ContinuDatagrid");
+            AddQuotation("间断交易", 11113, "DisContinuDatagrid");
+            AddQuotation("全部市场", 11116, "SaleDatagrid");
+            // The delist screen shows the listing/delisting menu's markets with its column group.
+            screens.Add(new Screen("摘牌", 0, 11114,
+                CreateDelist,
+                ctrl => ((DelistDataGrid)ctrl).ShowGridEvent(),
+                ctrl => ((DelistDataGrid)ctrl).HideGridEvent()));
             // The listing report subscribes when created and unsubscribes when the window closes.
             screens.Add(new Screen("挂牌报价", 0, 11114, () => new ReportMainCtrl(), ctrl => { }, ctrl => { }));
             // The quote panel (plugin 1006) is made with the window, as the client's layout holds it, so it
@@ -40,11 +53,7 @@ namespace H5SDK.QuotaModule.Example
                 () => entrustMatch,
                 ctrl => { LayoutOperation.CurLayout.CurPluginId = 1006; ((EntrustMatchDataGrid)ctrl).ShowGridEvent(); },
                 ctrl => ((EntrustMatchDataGrid)ctrl).HideGridEvent()));
-            // The delist screen shows the listing/delisting menu's markets with its column group.
-            screens.Add(new Screen("摘牌", 0, 11114,
-                CreateDelist,
-                ctrl => ((DelistDataGrid)ctrl).ShowGridEvent(),
-                ctrl => ((DelistDataGrid)ctrl).HideGridEvent()));
+
 
             StackPanel menu = new StackPanel { Orientation = Orientation.Horizontal };
             foreach (Screen screen in screens)
@@ -71,6 +80,7 @@ namespace H5SDK.QuotaModule.Example
             Content = root;
 
             LayoutOperation.CurLayout.curPluginIdChanged += CurPluginIdChanged;
+            PreviewKeyDown += HotKey;
             Database.OnQuoteStockChangeEvent += (stock, args) => Dispatcher.BeginInvoke(new Action(ShowStatus));
             Show(screens[0]);
         }
@@ -84,6 +94,7 @@ namespace H5SDK.QuotaModule.Example
             if (current != null)
             {
                 current.Hide(current.Control);
+                current.Control.Visibility = Visibility.Collapsed;
             }
             // A plugin panel (menu id 0) leaves the client's main menu as it is.
             if (screen.MenuId != 0)
@@ -91,18 +102,46 @@ namespace H5SDK.QuotaModule.Example
                 Database.CurMainMenuID = screen.MenuId;
             }
             Database.BrowserMarketID = 11111;
+            // Each screen is created once and stays loaded; switching only hides and shows it.
             if (screen.Control == null)
             {
                 screen.Control = screen.Create();
                 content.Children.Add(screen.Control);
             }
-            foreach (UIElement child in content.Children)
-            {
-                child.Visibility = child == screen.Control ? Visibility.Visible : Visibility.Collapsed;
-            }
+            screen.Control.Visibility = Visibility.Visible;
             current = screen;
             screen.Show(screen.Control);
             ShowStatus();
+        }
+
+        private void AddQuotation(string title, int menuId, string columnGroup)
+        {
+            screens.Add(new Screen(title, 0, menuId,
+                () =>
+                {
+                    QuotationGrid grid = new QuotationGrid(columnGroup, menuId);
+                    grid.RegeditQuickBuySell(price => QuickEntrust("快速买入", price), price => QuickEntrust("快速卖出", price));
+                    return grid;
+                },
+                ctrl => ((QuotationBase)ctrl).ShowGridEvent(),
+                ctrl => ((QuotationBase)ctrl).HideGridEvent()));
+        }
+
+        /// <summary>The client's order entry, opened with the price the screen hands on.</summary>
+        private void QuickEntrust(string direction, decimal price)
+        {
+            string product = Database.QuoteStock == null ? "" : Database.QuoteStock.ProdCode + " " + Database.QuoteStock.ProdName + "  ";
+            MessageBox.Show(this, product + "价格 " + price, direction);
+        }
+
+        /// <summary>The client's hot keys: the navigation keys go to the shown screen as MarketKey messages.</summary>
+        private void HotKey(object sender, KeyEventArgs e)
+        {
+            if (current == null || !(e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.PageUp || e.Key == Key.PageDown || e.Key == Key.Left || e.Key == Key.Right))
+            {
+                return;
+            }
+            UcfContext.EventAggregator.Publish(new MarketKey { pluginName = current.Control.Name, keyEvent = e, curKey = e.Key }, false, "HotKey");
         }
 
         /// <summary>The module asks for a plugin: show its screen, or name a plugin of the client's own.</summary>
@@ -120,9 +159,7 @@ namespace H5SDK.QuotaModule.Example
         private FrameworkElement CreateDelist()
         {
             DelistDataGrid grid = new DelistDataGrid("HangDelistDatagrid", 11114);
-            // Quick buy / sell hand the price to the client's order entry; here it is shown.
-            grid.RegeditQuickBuySell(price => MessageBox.Show(this, "快速买入 " + price.ToString("0.00")),
-                price => MessageBox.Show(this, "快速卖出 " + price.ToString("0.00")));
+            grid.RegeditQuickBuySell(price => QuickEntrust("快速买入", price), price => QuickEntrust("快速卖出", price));
             // Refresh asks the client to reload: the screen's lists are read again from the caches
             // and the data-ready message makes it reload its current tab.
             grid.RequestParentMethod += () =>

@@ -14,13 +14,17 @@ namespace HSUCF.WPF.Controls
 
     public class HsListBox : ListBox { }
 
-    /// <summary>A data grid whose header and row heights are numbers (the client's theme sets them), as the module's row counts read them.</summary>
+    /// <summary>
+    /// The client's quote grid: fixed header and row heights (the module counts rows by them) and no
+    /// new-row placeholder (every row is a product).
+    /// </summary>
     public class HsDataGrid : DataGrid
     {
-        public HsDataGrid()
+        static HsDataGrid()
         {
-            ColumnHeaderHeight = 28;
-            RowHeight = 22;
+            CanUserAddRowsProperty.OverrideMetadata(typeof(HsDataGrid), new FrameworkPropertyMetadata(false));
+            ColumnHeaderHeightProperty.OverrideMetadata(typeof(HsDataGrid), new FrameworkPropertyMetadata(30.0));
+            RowHeightProperty.OverrideMetadata(typeof(HsDataGrid), new FrameworkPropertyMetadata(22.0));
         }
     }
 
