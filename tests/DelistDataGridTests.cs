@@ -156,7 +156,7 @@ namespace H5SDK.QuotaModule.Tests
             viewModel.NewPlate("新板块");
 
             Assert.Same(before, Database.OptionStockList);
-            Assert.Equal(new[] { Host.Watchlist }, Database.OptionStockList.Keys.ToArray());
+            Assert.Equal(new[] { Host.Watchlist, "关注减排" }, Database.OptionStockList.Keys.ToArray());
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -23,8 +22,6 @@ namespace H5SDK.QuotaModule.Tests
         {
             MarketServer.Load(MarketServer.DefaultPath);
             Database.QuoteStock = null;
-            Database.OptionStockList.Clear();
-            Database.OptionStockList[Watchlist] = new ObservableCollection<CCERStock>(new[] { Stock("CCER1001"), Stock("CEA2401") });
         }
 
         public static CCERStock Stock(string code)

@@ -254,7 +254,9 @@ namespace TradingClient
                 }
                 group.BoardList.Add(board);
             }
+            // The user's custom boards are the user's watchlists.
             Database.OptionBoardList.Clear();
+            Database.OptionStockList.Clear();
             foreach (BoardDef def in Market.CustomBoards)
             {
                 Board board = NewBoard(def, "CS");
