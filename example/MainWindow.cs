@@ -21,6 +21,7 @@ namespace H5SDK.QuotaModule.Example
         private readonly Grid content = new Grid();
         private readonly TextBlock status = new TextBlock { Margin = new Thickness(4) };
         private Screen current;
+        private ReportMainCtrl report;
 
         public MainWindow()
         {
@@ -38,20 +39,20 @@ namespace H5SDK.QuotaModule.Example
             AddQuotation("买卖价格", 11111, "SaleDatagrid");
             AddQuotation("连续竞价", 11112, "ContinuDatagrid");
             AddQuotation("间断交易", 11113, "DisContinuDatagrid");
-            AddQuotation("全部市场", 11116, "SaleDatagrid");
-            // The delist screen shows the listing/delisting menu's markets with its column group.
-            screens.Add(new Screen("摘牌", 0, 11114,
-                CreateDelist,
-                ctrl => ((DelistDataGrid)ctrl).ShowGridEvent(),
-                ctrl => ((DelistDataGrid)ctrl).HideGridEvent()));
-            // The listing report subscribes when created and unsubscribes when the window closes.
-            screens.Add(new Screen("挂牌报价", 0, 11114, () => new ReportMainCtrl(), ctrl => { }, ctrl => { }));
+            AddQuotation("全部市场", 11116, "AllDatagrid");
+            // The listing/delisting view (menu 11114): the delist screen, and below it the listing
+            // report, which has no show call and lives beside a screen of its menu: the delist
+            // screen's show publishes the 11114 plates whose pushes the report's grids take.
+            screens.Add(new Screen("摘牌 / 挂牌报价", 0, 11114,
+                CreateDelistView,
+                ctrl => ((DelistDataGrid)((Grid)ctrl).Children[0]).ShowGridEvent(),
+                ctrl => ((DelistDataGrid)((Grid)ctrl).Children[0]).HideGridEvent()));
             // The quote panel (plugin 1006) is made with the window, as the client's layout holds it, so it
             // hears the first plugin change; shown from the menu it becomes the current plugin.
             EntrustMatchDataGrid entrustMatch = new EntrustMatchDataGrid();
             screens.Add(new Screen("报价面板", 1006, 0,
                 () => entrustMatch,
-                ctrl => { LayoutOperation.CurLayout.CurPluginId = 1006; ((EntrustMatchDataGrid)ctrl).ShowGridEvent(); },
+                ctrl => ((EntrustMatchDataGrid)ctrl).ShowGridEvent(),
                 ctrl => ((EntrustMatchDataGrid)ctrl).HideGridEvent()));
 
 
@@ -67,10 +68,11 @@ namespace H5SDK.QuotaModule.Example
             trading.Click += (s, e) =>
             {
                 GlobalData.marketStatus = trading.IsChecked == true ? 1 : 0;
-                (screens.Find(x => x.Control is ReportMainCtrl)?.Control as ReportMainCtrl)?.OnMarketStatusChanged(GlobalData.marketStatus);
+                report?.OnMarketStatusChanged(GlobalData.marketStatus);
             };
             menu.Children.Add(trading);
-            Closed += (s, e) => (screens.Find(x => x.Control is ReportMainCtrl)?.Control as ReportMainCtrl)?.MainCloseEvent();
+            // The listing report subscribes when created and unsubscribes when the window closes.
+            Closed += (s, e) => report?.MainCloseEvent();
             DockPanel root = new DockPanel();
             DockPanel.SetDock(menu, Dock.Top);
             DockPanel.SetDock(status, Dock.Bottom);
@@ -110,6 +112,9 @@ namespace H5SDK.QuotaModule.Example
             }
             screen.Control.Visibility = Visibility.Visible;
             current = screen;
+            // The shown screen is the current plugin (0 for a menu screen), so a later request for
+            // a plugin is a change the host hears.
+            LayoutOperation.CurLayout.CurPluginId = screen.PluginId;
             screen.Show(screen.Control);
             ShowStatus();
         }
@@ -141,7 +146,9 @@ namespace H5SDK.QuotaModule.Example
             {
                 return;
             }
-            UcfContext.EventAggregator.Publish(new MarketKey { pluginName = current.Control.Name, keyEvent = e, curKey = e.Key }, false, "HotKey");
+            // The client names its quotation plugin so for every quotation screen; only the shown
+            // screen is subscribed.
+            UcfContext.EventAggregator.Publish(new MarketKey { pluginName = "QuotationPlugin", keyEvent = e, curKey = e.Key }, false, "HotKey");
         }
 
         /// <summary>The module asks for a plugin: show its screen, or name a plugin of the client's own.</summary>
@@ -153,10 +160,19 @@ namespace H5SDK.QuotaModule.Example
             {
                 Show(screen);
             }
+            else if (current != null && pluginId != current.PluginId)
+            {
+                // A plugin of the client's own (1003: chart, basic data): named in the status line,
+                // then the shown screen is current again so the next request is heard too.
+                LayoutOperation.CurLayout.CurPluginId = current.PluginId;
+                status.Text = string.Format("请求插件 {0}（客户端的插件）    当前商品 {1}", pluginId,
+                    Database.QuoteStock == null ? "-" : Database.QuoteStock.ProdCode + " " + Database.QuoteStock.ProdName);
+                return;
+            }
             ShowStatus();
         }
 
-        private FrameworkElement CreateDelist()
+        private FrameworkElement CreateDelistView()
         {
             DelistDataGrid grid = new DelistDataGrid("HangDelistDatagrid", 11114);
             grid.RegeditQuickBuySell(price => QuickEntrust("快速买入", price), price => QuickEntrust("快速卖出", price));
@@ -167,7 +183,14 @@ namespace H5SDK.QuotaModule.Example
                 grid.InitialQuotationData(11114);
                 UcfContext.EventAggregator.Publish(true, false, "H5InitSuccess");
             };
-            return grid;
+            report = new ReportMainCtrl();
+            Grid view = new Grid();
+            view.RowDefinitions.Add(new RowDefinition());
+            view.RowDefinitions.Add(new RowDefinition());
+            Grid.SetRow(report, 1);
+            view.Children.Add(grid);
+            view.Children.Add(report);
+            return view;
         }
 
         private void ShowStatus()

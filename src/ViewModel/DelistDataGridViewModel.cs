@@ -12,7 +12,7 @@ namespace H5SDK.QuotaModule.ViewModel
     /// </summary>
     public class DelistDataGridViewModel : QuotationGridViewModel
     {
-        /// <summary>The delist tab's direction flag ("0" none, "1" sell delist, "2" buy delist).</summary>
+        /// <summary>The chosen delist tab's tag: "Delist" before a tab is chosen, then "BuyDelist" or "SellDelist".</summary>
         public string selectItemFlag { get; set; }
 
         /// <summary>

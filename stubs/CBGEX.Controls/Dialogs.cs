@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using COM.Model;
 using COM.XmlOperate;
 using DB.Database;
+using HSUCF.WPF.Core;
 using TradingClient;
 
 namespace CBGEX.Controls
@@ -96,7 +97,7 @@ namespace CBGEX.Controls
         }
     }
 
-    /// <summary>Quote settings: the width of each column.</summary>
+    /// <summary>Quote settings: the header text of each column; the texts must stay filled and distinct.</summary>
     public class QuotaSetting : PlainDialog
     {
         private readonly List<Tuple<ConfigCol, TextBox>> boxes = new List<Tuple<ConfigCol, TextBox>>();
@@ -105,18 +106,22 @@ namespace CBGEX.Controls
         {
             foreach (ConfigCol col in cfg.LstCols)
             {
-                boxes.Add(Tuple.Create(col, AddRow(col.Header, new TextBox { Text = col.Width.ToString(), Width = 80 })));
+                boxes.Add(Tuple.Create(col, AddRow(col.Name, new TextBox { Text = col.Header, Width = 160 })));
             }
         }
 
         protected override bool Accept()
         {
-            foreach (var box in boxes)
+            // The screens find a grid column by its header text.
+            List<string> headers = boxes.Select(b => b.Item2.Text.Trim()).ToList();
+            if (headers.Any(string.IsNullOrEmpty) || headers.Distinct().Count() < headers.Count)
             {
-                if (double.TryParse(box.Item2.Text, out double width) && width >= 0)
-                {
-                    box.Item1.Width = width;
-                }
+                MessageBox.Show("表头不能为空或重复", "提示");
+                return false;
+            }
+            for (int i = 0; i < boxes.Count; i++)
+            {
+                boxes[i].Item1.Header = headers[i];
             }
             return true;
         }
@@ -157,6 +162,8 @@ namespace CBGEX.Controls
                 }
                 action();
                 XMLOperate.Instance.SaveOptionalStock(Database.OptionStockList);
+                // The screens reset a watchlist tab whose plate is gone.
+                UcfContext.EventAggregator.Publish(Database.OptionStockList.Keys.ToList(), false, "OptionStockList");
                 Refresh();
             };
             return button;

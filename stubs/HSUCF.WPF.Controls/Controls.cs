@@ -28,7 +28,26 @@ namespace HSUCF.WPF.Controls
         }
     }
 
-    public class HsTabControl : TabControl { }
+    /// <summary>A tab control that selects no tab by itself: the screen sets its starting tab.</summary>
+    public class HsTabControl : TabControl
+    {
+        private bool selectedBeforeGenerated;
+
+        protected override void OnInitialized(EventArgs e)
+        {
+            // TabControl selects its first tab once its tabs are made; the handler before its own
+            // notes whether a tab was chosen, the one after undoes a choice it made alone.
+            ItemContainerGenerator.StatusChanged += (s, a) => selectedBeforeGenerated = SelectedIndex >= 0;
+            base.OnInitialized(e);
+            ItemContainerGenerator.StatusChanged += (s, a) =>
+            {
+                if (ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated && !selectedBeforeGenerated)
+                {
+                    SelectedIndex = -1;
+                }
+            };
+        }
+    }
 
     public class HsWindow : Window { }
 
@@ -39,7 +58,7 @@ namespace HSUCF.WPF.Controls
         public Thickness ItemMargin { get; set; }
     }
 
-    /// <summary>A drop-down whose face shows Content; choosing an item raises SelectionChanged.</summary>
+    /// <summary>A drop-down whose face shows Content; every choice raises SelectionChanged, the same one again too.</summary>
     public class HsSplitButton : ComboBox
     {
         public static readonly DependencyProperty ContentProperty =
@@ -50,6 +69,7 @@ namespace HSUCF.WPF.Controls
         {
             IsEditable = true;
             IsReadOnly = true;
+            IsTextSearchEnabled = false;
         }
 
         public object Content
@@ -62,6 +82,11 @@ namespace HSUCF.WPF.Controls
         {
             base.OnSelectionChanged(e);
             Text = Content?.ToString();
+            // A choice is a command, not a state: clearing it lets the same entry be chosen again.
+            if (SelectedIndex >= 0)
+            {
+                SelectedIndex = -1;
+            }
         }
     }
 
@@ -76,6 +101,7 @@ namespace HSUCF.WPF.Controls
         {
             IsEditable = true;
             IsReadOnly = true;
+            IsTextSearchEnabled = false;
         }
 
         public event EventHandler<HsCheckedEventArgs> Checked;
@@ -88,6 +114,14 @@ namespace HSUCF.WPF.Controls
                 checkedItems = value;
                 InnerText = string.Join(",", (value ?? new ArrayList()).Cast<object>().Select(ShowText));
                 Text = InnerText;
+                // The boxes already made show what the screen sets.
+                foreach (object item in Items)
+                {
+                    if ((ItemContainerGenerator.ContainerFromItem(item) as ComboBoxItem)?.Content is CheckBox box)
+                    {
+                        box.IsChecked = value != null && value.Contains(item);
+                    }
+                }
             }
         }
 
@@ -108,7 +142,11 @@ namespace HSUCF.WPF.Controls
                 CheckedItems = items;
                 Checked?.Invoke(this, new HsCheckedEventArgs());
             };
-            ((ComboBoxItem)element).Content = box;
+            // The box is the row itself: DisplayMemberPath's template would draw it as an empty text line.
+            ComboBoxItem container = (ComboBoxItem)element;
+            container.ContentTemplateSelector = null;
+            container.ContentTemplate = null;
+            container.Content = box;
         }
 
         private string ShowText(object item)

@@ -42,7 +42,7 @@ namespace DB.Database
         /// <summary>Raised when the current product changes.</summary>
         public static event Action<Stock, EventArgs> OnQuoteStockChangeEvent;
 
-        /// <summary>The current product; setting another one raises OnQuoteStockChangeEvent.</summary>
+        /// <summary>The current product; setting another one raises OnQuoteStockChangeEvent, clearing it raises nothing.</summary>
         public static CCERStock QuoteStock
         {
             get { return quoteStock; }
@@ -53,7 +53,10 @@ namespace DB.Database
                     return;
                 }
                 quoteStock = value;
-                OnQuoteStockChangeEvent?.Invoke(value, EventArgs.Empty);
+                if (value != null)
+                {
+                    OnQuoteStockChangeEvent?.Invoke(value, EventArgs.Empty);
+                }
             }
         }
 

@@ -25,6 +25,8 @@ namespace TradingClient
         public decimal Done { get; set; }
         public int Time { get; set; }
         public string Account { get; set; }
+        /// <summary>The entrust way (entrust_ts) as the trading server sends it.</summary>
+        public string Ts { get; set; }
 
         public decimal Remain
         {
@@ -147,28 +149,6 @@ namespace TradingClient
                 IOrderedEnumerable<OrderDef> byPrice = bs == 1 ? orders.OrderByDescending(o => o.Price) : orders.OrderBy(o => o.Price);
                 return byPrice.ThenBy(o => o.Time).ToList();
             }
-        }
-
-        /// <summary>A new listing order; the quote of its product changes.</summary>
-        public static OrderDef PlaceOrder(string code, int bs, decimal price, decimal amount, string account)
-        {
-            ProductDef product = Product(code);
-            OrderDef order;
-            lock (sync)
-            {
-                order = new OrderDef
-                {
-                    No = Market.Products.SelectMany(p => p.Orders).Select(o => o.No).DefaultIfEmpty(0).Max() + 1,
-                    Bs = bs,
-                    Price = price,
-                    Amount = amount,
-                    Time = int.Parse(System.DateTime.Now.ToString("HHmmss")),
-                    Account = account
-                };
-                product.Orders.Add(order);
-            }
-            QuoteChanged?.Invoke(code);
-            return order;
         }
 
         /// <summary>Takes (delists) part of an open order at its price; the trade moves the last price.</summary>

@@ -78,7 +78,7 @@ namespace Eirt.Continuous.T2
                 row["trade_account"] = order.Account;
                 row["entrust_no"] = order.No.ToString();
                 row["entrust_time"] = order.Time.ToString();
-                row["entrust_ts"] = "0";
+                row["entrust_ts"] = order.Ts;
                 row["entrust_bs"] = order.Bs.ToString();
                 row["goods_code"] = product.Code;
                 row["goods_name"] = product.Name;
