@@ -162,11 +162,11 @@ namespace H5SDK.QuotaModule.Example
             }
             else if (current != null && pluginId != current.PluginId)
             {
-                // A plugin of the client's own (1003: chart, basic data): named in the status line,
-                // then the shown screen is current again so the next request is heard too.
+                // A plugin of the client's own (1003: chart, basic data): the shown screen is made
+                // current again (that change shows the status), so the next request is heard too;
+                // the request is named before the status.
                 LayoutOperation.CurLayout.CurPluginId = current.PluginId;
-                status.Text = string.Format("请求插件 {0}（客户端的插件）    当前商品 {1}", pluginId,
-                    Database.QuoteStock == null ? "-" : Database.QuoteStock.ProdCode + " " + Database.QuoteStock.ProdName);
+                status.Text = string.Format("请求插件 {0}（客户端的插件）    ", pluginId) + status.Text;
                 return;
             }
             ShowStatus();
