@@ -97,7 +97,7 @@ namespace CBGEX.Controls
         }
     }
 
-    /// <summary>Quote settings: the header text of each column; the texts must stay filled and distinct.</summary>
+    /// <summary>Quote settings: the position of each column, a whole number written into its Order.</summary>
     public class QuotaSetting : PlainDialog
     {
         private readonly List<Tuple<ConfigCol, TextBox>> boxes = new List<Tuple<ConfigCol, TextBox>>();
@@ -106,22 +106,24 @@ namespace CBGEX.Controls
         {
             foreach (ConfigCol col in cfg.LstCols)
             {
-                boxes.Add(Tuple.Create(col, AddRow(col.Name, new TextBox { Text = col.Header, Width = 160 })));
+                boxes.Add(Tuple.Create(col, AddRow(col.Header, new TextBox { Text = col.Order.ToString(), Width = 60 })));
             }
         }
 
         protected override bool Accept()
         {
-            // The screens find a grid column by its header text.
-            List<string> headers = boxes.Select(b => b.Item2.Text.Trim()).ToList();
-            if (headers.Any(string.IsNullOrEmpty) || headers.Distinct().Count() < headers.Count)
+            int[] orders = new int[boxes.Count];
+            for (int i = 0; i < boxes.Count; i++)
             {
-                MessageBox.Show("表头不能为空或重复", "提示");
-                return false;
+                if (!int.TryParse(boxes[i].Item2.Text.Trim(), out orders[i]))
+                {
+                    MessageBox.Show("列位置须为整数：" + boxes[i].Item1.Header, "提示");
+                    return false;
+                }
             }
             for (int i = 0; i < boxes.Count; i++)
             {
-                boxes[i].Item1.Header = headers[i];
+                boxes[i].Item1.Order = orders[i];
             }
             return true;
         }
