@@ -406,6 +406,11 @@ namespace H5SDK.QuotaModule.Control.View
                 listboxScrollView.ScrollChanged += listboxScrollView_ScrollChanged;
             }
 
+            // Loaded can run again; the timers of an earlier run are disposed so they stop firing.
+            if (SortTimer != null)
+            {
+                SortTimer.Dispose();
+            }
             SortTimer = new Timer();
             SortTimer.Enabled = true;
             // SortSpan is in seconds and the timer interval is in milliseconds. For example, 3
@@ -415,13 +420,21 @@ namespace H5SDK.QuotaModule.Control.View
 
             // loadTimer debounces scrolling. Each scroll event restarts it, so isScrollChanged
             // stays true until 2 seconds pass with no scrolling.
+            if (loadTimer != null)
+            {
+                loadTimer.Dispose();
+            }
             loadTimer = new System.Timers.Timer();
             loadTimer.Enabled = false;
             loadTimer.Interval = 2000;
             loadTimer.Elapsed -= loadTimer_Elapsed;
             loadTimer.Elapsed += loadTimer_Elapsed;
 
-            DataGridScrollView.ScrollChanged += dataGridScrollViewScrollChanged;
+            if (DataGridScrollView != null)
+            {
+                DataGridScrollView.ScrollChanged -= dataGridScrollViewScrollChanged;
+                DataGridScrollView.ScrollChanged += dataGridScrollViewScrollChanged;
+            }
         }
 
         //滚动条滚动处理

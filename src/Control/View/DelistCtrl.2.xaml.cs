@@ -440,6 +440,11 @@ namespace H5SDK.QuotaModule.Control.View
             this.datagridMenu.Loaded -= ContextMenu_Loaded;
             this.datagridMenu.Loaded += ContextMenu_Loaded;
 
+            // Loaded can run again; the timers of an earlier run are disposed so they stop firing.
+            if (this.sortTimer != null)
+            {
+                this.sortTimer.Dispose();
+            }
             this.sortTimer = new System.Timers.Timer();
             this.sortTimer.Enabled = true;
             // SortSpan is in seconds; Interval wants milliseconds.
@@ -447,13 +452,18 @@ namespace H5SDK.QuotaModule.Control.View
             this.sortTimer.Elapsed -= new System.Timers.ElapsedEventHandler(SortTimer_Elapsed);
             this.sortTimer.Elapsed += new System.Timers.ElapsedEventHandler(SortTimer_Elapsed);
 
+            if (this.scrollResetTimer != null)
+            {
+                this.scrollResetTimer.Dispose();
+            }
             this.scrollResetTimer = new System.Timers.Timer();
             this.scrollResetTimer.Enabled = false;
             this.scrollResetTimer.Interval = 2000;//执行间隔时间,单位为毫秒
             this.scrollResetTimer.Elapsed -= new System.Timers.ElapsedEventHandler(ScrollResetTimer_Elapsed);
             this.scrollResetTimer.Elapsed += new System.Timers.ElapsedEventHandler(ScrollResetTimer_Elapsed);
 
-            // This handler is added with no removal first, so each Loaded adds one more.
+            // Removing before adding keeps a later Loaded from adding one more.
+            this.DataGridScrollView.ScrollChanged -= new ScrollChangedEventHandler(DataGridScrollView_ScrollChanged1);
             this.DataGridScrollView.ScrollChanged += new ScrollChangedEventHandler(DataGridScrollView_ScrollChanged1);
         }
 

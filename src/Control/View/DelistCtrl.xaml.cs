@@ -476,7 +476,7 @@ namespace H5SDK.QuotaModule.Control.View
                 {
                     double vSet = DataGridScrollView.VerticalOffset + count;
                     DataGridScrollView.ScrollToVerticalOffset(vSet);
-                    ssDataGrid.SelectedIndex = Convert.ToInt32(Math.Ceiling(vSet));
+                    ssDataGrid.SelectedIndex = Math.Min(Convert.ToInt32(Math.Ceiling(vSet)), ssDataGrid.Items.Count - 1);
                 }
             }
         }
@@ -587,19 +587,32 @@ namespace H5SDK.QuotaModule.Control.View
             datagridMenu.Loaded -= Open_datagridMenu;
             datagridMenu.Loaded += Open_datagridMenu;
 
+            // Loaded can run again; the timers of an earlier run are disposed so they stop firing.
+            if (SortTimer != null)
+            {
+                SortTimer.Dispose();
+            }
             SortTimer = new Timer();
             SortTimer.Enabled = true;
             // SortSpan is in seconds. For example, 5 gives a re-sort every 5000 ms.
             SortTimer.Interval = CBGEXConfig.SortSpan * 1000;
             SortTimer.Elapsed -= SortTimer_Elapsed;
             SortTimer.Elapsed += SortTimer_Elapsed;
+            if (loadTimer != null)
+            {
+                loadTimer.Dispose();
+            }
             loadTimer = new Timer();
             loadTimer.Enabled = false;
             // This is a 2 s quiet period after scrolling before the periodic sort may run again.
             loadTimer.Interval = 2000;
             loadTimer.Elapsed -= loadTimer_Elapsed;
             loadTimer.Elapsed += loadTimer_Elapsed;
-            DataGridScrollView.ScrollChanged += dataGridScrollViewScrollChanged;
+            if (DataGridScrollView != null)
+            {
+                DataGridScrollView.ScrollChanged -= dataGridScrollViewScrollChanged;
+                DataGridScrollView.ScrollChanged += dataGridScrollViewScrollChanged;
+            }
         }
 
         /// <summary>

@@ -312,10 +312,9 @@ namespace H5SDK.QuotaModule.Control.View
             int firstindex = 0, VisualRowCount = 0;
             int totalCount = this.ViewModel.StockDataSource.Count;
             GetDatagridRowCount(ref firstindex, ref VisualRowCount);
-            // GetRowData fills firstVisualRow with the first visible index and visualRowCount with
-            // the row count, but the two are passed in swapped order here. The loop therefore runs
-            // from the count up to count plus first. With first row 10 and 20 rows visible, it
-            // adds indices 20 to 29.
+            // GetDatagridRowCount hands its first argument to GetRowData's count and its second to
+            // its first row, so firstindex holds the row count and VisualRowCount the first visible
+            // index. With first row 10 and 20 rows visible, the loop adds indices 10 to 29.
             for (int iLoop = VisualRowCount; iLoop < VisualRowCount + firstindex; iLoop++)
             {
                 if (iLoop < totalCount)
@@ -430,9 +429,8 @@ namespace H5SDK.QuotaModule.Control.View
                 {
                     double offset = this.DataGridScrollView.VerticalOffset + pageCount;
                     this.DataGridScrollView.ScrollToVerticalOffset(offset);
-                    // There is no upper clamp here. SelectedIndex can be set past the last item
-                    // when paging near the end.
-                    this.ssDataGrid.SelectedIndex = Convert.ToInt32(Math.Ceiling(offset));
+                    // Near the end the selection stops at the last row.
+                    this.ssDataGrid.SelectedIndex = Math.Min(Convert.ToInt32(Math.Ceiling(offset)), this.ssDataGrid.Items.Count - 1);
                 }
             }
         }
@@ -564,14 +562,18 @@ namespace H5SDK.QuotaModule.Control.View
         {
             // The scroll viewer is found by the template part name, and the ScrollChanged hookup
             // below needs it to be non-null. Because Loaded can fire more than once, a new pair of
-            // timers is made each time.
+            // timers is made each time, and the pair of an earlier run is disposed first.
             this.DataGridScrollView = UICommerHelp.GetChildObject<ScrollViewer>(ssDataGrid, "ViewBorder");
+            if (timer != null)
+                timer.Dispose();
             timer = new Timer();
             timer.Enabled = true;
             // SortSpan is in seconds and is converted to milliseconds here.
             timer.Interval = EirtConfig.SortSpan * 1000;
             timer.Elapsed -= this.timer_Elapsed;
             timer.Elapsed += this.timer_Elapsed;
+            if (scrollTimer != null)
+                scrollTimer.Dispose();
             scrollTimer = new Timer();
             scrollTimer.Enabled = false;
             scrollTimer.Interval = 2000;
@@ -579,7 +581,8 @@ namespace H5SDK.QuotaModule.Control.View
             scrollTimer.Elapsed += this.timer_Scroll;
             this.datagridMenu.Loaded -= this.ContextMenu_LoadingMenu;
             this.datagridMenu.Loaded += this.ContextMenu_LoadingMenu;
-            // This uses += without a matching -=, so a second Loaded attaches a second handler.
+            // Removing before adding keeps a second Loaded from attaching a second handler.
+            this.DataGridScrollView.ScrollChanged -= new ScrollChangedEventHandler(DataGridScrollView_ScrollChanged);
             this.DataGridScrollView.ScrollChanged += new ScrollChangedEventHandler(DataGridScrollView_ScrollChanged);
         }
 
@@ -874,9 +877,9 @@ namespace H5SDK.QuotaModule.Control.View
                     return;
                 // 只有选中元素和当前元素不一样时更改位置
                 Stock temp = this.ssDataGrid.SelectedItem as Stock; ;
-                // Dropping onto the same row, or when nothing is selected, does not reorder
-                // anything.
-                if (temp != null && DraggedItem != temp)
+                // Dropping onto the same row, when nothing is selected, or when the dragged stock
+                // has left the list, does not reorder anything.
+                if (temp != null && DraggedItem != temp && this.ViewModel.StockDataSource.Contains(DraggedItem))
                 {
                     int DraggedIndex = this.ViewModel.StockDataSource.IndexOf(DraggedItem);
                     int SelectIndex = this.ViewModel.StockDataSource.IndexOf(temp);

@@ -426,8 +426,8 @@ namespace H5SDK.QuotaModule.Control.View
                     double curverticalOffset = DataGridScrollView.VerticalOffset + rowSum;
                     DataGridScrollView.ScrollToVerticalOffset(curverticalOffset);
                     // Paging down moves by one page of rows and selects the row at the new offset,
-                    // rounded up.
-                    ssDataGrid.SelectedIndex = Convert.ToInt32(Math.Ceiling(curverticalOffset));
+                    // rounded up, or the last row near the end.
+                    ssDataGrid.SelectedIndex = Math.Min(Convert.ToInt32(Math.Ceiling(curverticalOffset)), ssDataGrid.Items.Count - 1);
                 }
             }
         }
@@ -517,7 +517,7 @@ namespace H5SDK.QuotaModule.Control.View
             {
                 foreach (var item in Database.OptionStockList[strOptionalDefaultGroupNam])
                 {
-                    if (item.ProdCode == curstock.ProdCode)
+                    if (curstock != null && item.ProdCode == curstock.ProdCode)
                     {
                         return true;
                     }
@@ -557,6 +557,11 @@ namespace H5SDK.QuotaModule.Control.View
             // Looks up the ScrollViewer named "DG_ScrollViewer" in the grid's template; the scroll
             // subscription below needs it to be found.
             DataGridScrollView = UICommerHelp.GetChildObject<ScrollViewer>(this.ssDataGrid, "DG_ScrollViewer");
+            // Loaded can run again; the timers of an earlier run are disposed so they stop firing.
+            if (SortTimer != null)
+            {
+                SortTimer.Dispose();
+            }
             SortTimer = new System.Timers.Timer();
             SortTimer.Enabled = true;
             // CBGEXConfig.SortSpan is in seconds. The timer starts enabled, so periodic re-sorting
@@ -566,6 +571,10 @@ namespace H5SDK.QuotaModule.Control.View
             SortTimer.Elapsed += new System.Timers.ElapsedEventHandler(SortTimer_Elapsed);
             // Scroll debounce timer. It stays off until the first scroll and then clears
             // isScrollChanged 2000 ms after the last ScrollChanged event.
+            if (loadTimer != null)
+            {
+                loadTimer.Dispose();
+            }
             loadTimer = new System.Timers.Timer();
             loadTimer.Enabled = false;
             loadTimer.Interval = 2000;
@@ -575,6 +584,7 @@ namespace H5SDK.QuotaModule.Control.View
             datagridMenu.Loaded -= new System.Windows.RoutedEventHandler(this.Open_datagridMenu);
             datagridMenu.Loaded += new System.Windows.RoutedEventHandler(this.Open_datagridMenu);
 
+            DataGridScrollView.ScrollChanged -= new ScrollChangedEventHandler(dataGridScrollViewScrollChanged);
             DataGridScrollView.ScrollChanged += new ScrollChangedEventHandler(dataGridScrollViewScrollChanged);
         }
 

@@ -369,11 +369,20 @@ namespace H5SDK.QuotaModule.Control.View
                 listboxScrollView.ScrollChanged += listboxScrollView_ScrollChanged;
             }
             //设置排序间隔
+            // Loaded can run again; the timers of an earlier run are disposed so they stop firing.
+            if (SortTimer != null)
+            {
+                SortTimer.Dispose();
+            }
             SortTimer = new Timer();
             SortTimer.Enabled = true;
             // SortSpan is in seconds, so a SortSpan of 3 gives 3000 ms.
             SortTimer.Interval = CBGEXConfig.SortSpan * 1000;
 
+            if (loadTimer != null)
+            {
+                loadTimer.Dispose();
+            }
             loadTimer = new System.Timers.Timer();
             loadTimer.Enabled = false;
             // Every scroll stops and restarts this timer. isScrollChanged therefore returns to
@@ -381,7 +390,11 @@ namespace H5SDK.QuotaModule.Control.View
             loadTimer.Interval = 2000;
             loadTimer.Elapsed -= loadTimer_Elapsed;
             loadTimer.Elapsed += loadTimer_Elapsed;
-            DataGridScrollView.ScrollChanged += dataGridScrollViewScrollChanged;
+            if (DataGridScrollView != null)
+            {
+                DataGridScrollView.ScrollChanged -= dataGridScrollViewScrollChanged;
+                DataGridScrollView.ScrollChanged += dataGridScrollViewScrollChanged;
+            }
         }
 
         private System.Timers.Timer loadTimer;
