@@ -105,6 +105,19 @@ namespace H5SDK.QuotaModule.Tests
         }
 
         [Fact]
+        public void SortThatFailsInItsTaskEndsSorting()
+        {
+            DelistCtrlViewModel rows = new DelistCtrlViewModel();
+            rows.StockSourceBefSort = Screen().SelectStockCodeList("ALL", "", None, None, "", "");
+            rows.CreatSourceData();
+
+            // A test run has no WPF, so the sort fails inside its task as a failing quote service would.
+            rows.SetDataGridSort("last_px", 0, 4, 0);
+
+            Host.WaitFor(() => !rows.isSortingNow);
+        }
+
+        [Fact]
         public void ExportTableHoldsTheDelistColumnsAndRowValues()
         {
             DataTable table = Screen().GetSaveFileStocks("摘牌", new List<Stock> { Host.Stock("CCER1001") });

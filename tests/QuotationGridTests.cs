@@ -119,6 +119,37 @@ namespace H5SDK.QuotaModule.Tests
         }
 
         [Fact]
+        public void SelectedProductStaysSelectedWhereTheNextEntryListsIt()
+        {
+            QuotationGridViewModel screen = Screen(11111);
+            MarketDGViewModel grid = Grid(screen.SelectStockCodeList(Host.Watchlist, ""));
+            grid.DataGridSelectItem = grid.StockDataSource[1];
+
+            // The market lists CEA2401 first: the selected row object is rewritten with another product.
+            grid.StockSourceBefSort = screen.SelectStockCodeList("碳排放配额");
+            grid.CreatSourceData();
+
+            Assert.Equal("CEA2401", grid.DataGridSelectItem.ProdCode);
+            Assert.Same(Host.Stock("CEA2401"), Database.QuoteStock);
+        }
+
+        [Fact]
+        public void SubscribingAProductOfAnUnknownMarketLeavesItUnsubscribed()
+        {
+            MarketDGViewModel grid = new MarketDGViewModel();
+            CCERStock unknown = new CCERStock { ProdCode = "NOSUCH", HqTypeCode = "NOSUCH.GEN" };
+            CCERStock known = new CCERStock { ProdCode = "CEA2401", HqTypeCode = Host.Stock("CEA2401").HqTypeCode };
+
+            // Without a catch in the pool work item the unknown market ends the whole process.
+            grid.SubScribeStock(unknown);
+            grid.SubScribeStock(known);
+
+            Host.WaitFor(() => known.IsSubScribe);
+            Assert.False(unknown.IsSubScribe);
+            grid.UnSubScribeStock(known);
+        }
+
+        [Fact]
         public void ExportTableHasTheVisibleColumnsAndOneRowPerProduct()
         {
             QuotationGridViewModel screen = Screen(11111);

@@ -97,6 +97,25 @@ namespace H5SDK.QuotaModule.Tests
             Assert.Same(Host.Stock("CCER1002"), Database.QuoteStock);
         }
 
+        [Fact]
+        public void RebuildAfterAProductsListingsAreTakenKeepsTheSelectedProduct()
+        {
+            Query(None, None, string.Empty, string.Empty);
+            Assert.Equal("CCER1001", sell.StockDataSource[0].ProdCode);
+            string selected = sell.StockDataSource[1].ProdCode;
+            sell.DataGridSelectItem = sell.StockDataSource[1];
+            buy.UnSubScribeDisplayStocks(null);
+            sell.UnSubScribeDisplayStocks(null);
+
+            // CCER1001 has nothing left to sell, so the rows after it move up one row.
+            Assert.True(MarketServer.TakeOrder("CCER1001", 4, 1500));
+            Assert.True(MarketServer.TakeOrder("CCER1001", 5, 2000));
+            Query(None, None, string.Empty, string.Empty);
+
+            Assert.Equal(selected, sell.DataGridSelectItem.ProdCode);
+            Assert.Same(Host.Stock(selected), Database.QuoteStock);
+        }
+
         /// <summary>What ReportDataGrid.MarketMenu_SelectionChanged does with the query's filters.</summary>
         private void Query(List<string> areas, List<string> projects, string startYear, string endYear)
         {

@@ -96,17 +96,25 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // not blocked. The quote is copied only when a snapshot comes back.
             ThreadPool.QueueUserWorkItem((d) =>
             {
-                var prodCode = stock.ProdCode;
-                var marketCode = stock.HqTypeCode.Split('.').First();
-                var marketNo = H5CommonData.MicMarketNoDic[marketCode];
-                H5ServiceCaller.AddSpotSubOne(marketNo, prodCode, SubScribeStockCallBack);
-                stock.IsSubScribe = true;
-                var spotdata = H5ServiceCaller.GetSpotQuoteOne(prodCode, marketNo);
-                if (spotdata == null)
+                try
                 {
-                    return;
+                    var prodCode = stock.ProdCode;
+                    var marketCode = stock.HqTypeCode.Split('.').First();
+                    var marketNo = H5CommonData.MicMarketNoDic[marketCode];
+                    H5ServiceCaller.AddSpotSubOne(marketNo, prodCode, SubScribeStockCallBack);
+                    stock.IsSubScribe = true;
+                    var spotdata = H5ServiceCaller.GetSpotQuoteOne(prodCode, marketNo);
+                    if (spotdata == null)
+                    {
+                        return;
+                    }
+                    SnapShotCaches.Instance.copy(stock, spotdata);
                 }
-                SnapShotCaches.Instance.copy(stock, spotdata);
+                catch (Exception ex)
+                {
+                    // An unknown market or a failed fetch is logged.
+                    UcfContext.LogError(ex.ToString());
+                }
             });
 
         }
@@ -176,6 +184,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             StockDataSource.Remove(stockSource);
+                            SortDataGridSource();
                         }));
                     }
                 }
@@ -199,6 +208,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             {
                 StockDataSource = new ObservableCollection<CCERStock>();
             }
+            // The selected item is one of the rows rewritten below, so its code is kept first.
+            var selectCode = DataGridSelectItem != null ? DataGridSelectItem.ProdCode : null;
             var SpotList = new List<SpotSecu>();
             for (int index = 0; index < StockSourceBefSort.Count; ++index)
             {
@@ -299,7 +310,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 // The previous selection is kept by product code if the item still exists in the
                 // source. The lookup in StockDataSource yields null if that item no longer has a
                 // row.
-                var stock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == DataGridSelectItem.ProdCode);
+                var stock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == selectCode);
                 if (stock != null)
                 {
                     DataGridSelectItem = StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);

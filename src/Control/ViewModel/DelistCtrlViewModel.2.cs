@@ -147,21 +147,29 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         public void SubScribeStock(Stock stock)
         {
             // The subscribe and first snapshot request run on a worker thread, so the caller is
-            // not blocked by server calls. IsSubScribe is set before the first quote arrives.
+            // not blocked by server calls. IsSubScribe is set before the first quote arrives. An
+            // unknown market or a failed fetch is logged.
             ThreadPool.QueueUserWorkItem(e =>
                                              {
-                                                 string prodcode = stock.ProdCode;
-                                                 string codeprefix = stock.HqTypeCode.Split('.').First();
-                                                 int nActiveSMask = H5CommonData.MicMarketNoDic[codeprefix];
-                                                 H5ServiceCaller.AddSpotSubOne(nActiveSMask, prodcode, SubScribeStockCallBack);
-                                                 stock.IsSubScribe = true;
-                                                 //主动获取初始化数据
-                                                 SpotData data = H5ServiceCaller.GetSpotQuoteOne(prodcode, nActiveSMask);
-                                                 if (data == null)
-                                                     return;
-                                                 // The initial snapshot fills the row at once, so it
-                                                 // need not wait for the first push.
-                                                 SnapShotCaches.Instance.copy(stock, data);
+                                                 try
+                                                 {
+                                                     string prodcode = stock.ProdCode;
+                                                     string codeprefix = stock.HqTypeCode.Split('.').First();
+                                                     int nActiveSMask = H5CommonData.MicMarketNoDic[codeprefix];
+                                                     H5ServiceCaller.AddSpotSubOne(nActiveSMask, prodcode, SubScribeStockCallBack);
+                                                     stock.IsSubScribe = true;
+                                                     //主动获取初始化数据
+                                                     SpotData data = H5ServiceCaller.GetSpotQuoteOne(prodcode, nActiveSMask);
+                                                     if (data == null)
+                                                         return;
+                                                     // The initial snapshot fills the row at once, so it
+                                                     // need not wait for the first push.
+                                                     SnapShotCaches.Instance.copy(stock, data);
+                                                 }
+                                                 catch (Exception ex)
+                                                 {
+                                                     HSUCF.WPF.Core.UcfContext.LogError(ex.ToString());
+                                                 }
                                              }); 
             }
 
@@ -251,6 +259,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 StockDataSource = new ObservableCollection<Stock>();
             }
   
+            // The selected item is one of the rows rewritten below, so its code is kept first.
+            string selectCode = DataGridSelectItem != null ? DataGridSelectItem.ProdCode : null;
             int c = this.StockSourceBefSort.Count;
             int cc = this.StockDataSource.Count;
             HSUCF.WPF.Core.UcfContext.LogInfo("-->重置StockSourceBefSort的数量为=-->" +c +"-->重置StockDataSource的数量为=-->" + cc);
@@ -335,7 +345,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 {
                     // The previous selection is kept by product code, because row objects now
                     // carry different stocks. If that code is gone, the first row is selected.
-                    Stock selected = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == DataGridSelectItem.ProdCode);
+                    Stock selected = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == selectCode);
 
                     if (selected != null)
                     {
@@ -373,7 +383,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     var s = new StockBase
                     {
                         ProdCode = item.ProdCode,
-                        HqTypeCode = item.HqTypeCode
+                        HqTypeCode = item.HqTypeCode,
+                        ProdName = item.ProdName
                     };
                     stocks.Add(s);
 
@@ -385,16 +396,19 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     // The market prefix is taken from the first stock only, so the list is assumed
                     // to hold a single market.
                     string prefix = stockCodes[0].HqTypeCode.Split('.').FirstOrDefault();
-                    List<StockBase> sortedStocks = H5ServiceCaller.SetDataGridSort(prefix, stocks, sortFieldName, sortType);
+                    List<StockBase> sortedStocks = H5ServiceCaller.SetDataGridSort(prefix, stocks, sortFieldName, sortType) ?? new List<StockBase>();
+                    // Stocks the server did not return follow in source order, so no row keeps a
+                    // stock it showed before the sort.
+                    sortedStocks.AddRange(stocks.Where(x => !sortedStocks.Any(q => q.ProdCode == x.ProdCode)).ToList());
                     int c = sortedStocks.Count;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        // This assumes a row is selected. The same code is selected again after
-                        // the rows are rewritten.
-                        string codeBeforeSort = DataGridSelectItem.ProdCode;
-                        // Only the first c rows are rewritten. If the server returns more stocks
-                        // than StockDataSource holds, indexing throws.
-                        for (int i = 0; i < c; i++)
+                        // The same code, if any row is selected, is selected again after the rows
+                        // are rewritten.
+                        string codeBeforeSort = DataGridSelectItem != null ? DataGridSelectItem.ProdCode : null;
+                        // Only the first c rows are rewritten. Stocks beyond the rows that
+                        // StockDataSource holds are skipped.
+                        for (int i = 0; i < c && i < StockDataSource.Count; i++)
                         {
                             StockDataSource[i].ProdName = sortedStocks[i].ProdName;
                             StockDataSource[i].ProdCode = sortedStocks[i].ProdCode;
@@ -422,6 +436,12 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     isSortingNow = false;
                 }
             });
+            // A failed sort ends here, so pushes and the next re-sort go on.
+            task.ContinueWith(t =>
+            {
+                HSUCF.WPF.Core.UcfContext.LogError(t.Exception.ToString());
+                isSortingNow = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
             task.Start();
          
         }

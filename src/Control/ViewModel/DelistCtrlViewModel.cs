@@ -123,19 +123,27 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         public void SubScribeStock(Stock stock)
         {
             // Runs on a thread-pool thread. IsSubScribe is set before the snapshot returns, so the
-            // row counts as subscribed even when no snapshot comes back.
+            // row counts as subscribed even when no snapshot comes back. An unknown market or a
+            // failed fetch is logged.
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                var stockCode = stock.ProdCode;
-                var type = stock.HqTypeCode.Split('.').First();
-                var marketId = H5CommonData.MicMarketNoDic[type];
-                H5ServiceCaller.AddSpotSubOne(marketId, stockCode, SubScribeStockCallBack);
-                stock.IsSubScribe = true;
-                var snapshot = H5ServiceCaller.GetSpotQuoteOne(stockCode, marketId);
-                if (snapshot == null)
-                    return;
+                try
+                {
+                    var stockCode = stock.ProdCode;
+                    var type = stock.HqTypeCode.Split('.').First();
+                    var marketId = H5CommonData.MicMarketNoDic[type];
+                    H5ServiceCaller.AddSpotSubOne(marketId, stockCode, SubScribeStockCallBack);
+                    stock.IsSubScribe = true;
+                    var snapshot = H5ServiceCaller.GetSpotQuoteOne(stockCode, marketId);
+                    if (snapshot == null)
+                        return;
 
-                SnapShotCaches.Instance.copy(stock, snapshot);
+                    SnapShotCaches.Instance.copy(stock, snapshot);
+                }
+                catch (Exception ex)
+                {
+                    UcfContext.LogError(ex.ToString(), null);
+                }
             });
         }
 
@@ -198,6 +206,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             isSortingNow = true;
             if (StockDataSource == null)
                 StockDataSource = new ObservableCollection<CCERStock>();
+            // The selected item is one of the rows rewritten below, so its code is kept first.
+            var selectCode = DataGridSelectItem != null ? DataGridSelectItem.ProdCode : null;
             var newCount = StockSourceBefSort.Count;
             var oldCount = StockDataSource.Count;
 
@@ -255,9 +265,9 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     isSortingNow = false;
                     return;
                 }
-                // Selection is matched by ProdCode because reused row objects may now hold a
-                // different product.
-                var defStock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == DataGridSelectItem.ProdCode);
+                // Selection is matched by the code taken before the rewrite because reused row
+                // objects, the selected one too, may now hold a different product.
+                var defStock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == selectCode);
                 if (defStock != null)
                 {
                     DataGridSelectItem = StockDataSource.FirstOrDefault(q => q.ProdCode == defStock.ProdCode);
@@ -312,6 +322,9 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     var sorted = H5ServiceCaller.SetDataGridSort(hasData[0].HqTypeCode.Split('.').FirstOrDefault(), toSortList, sortFieldName, sortType);
                     if (sorted != null)
                         sortStockList.AddRange(sorted);
+                    // Rows with data that the service did not return follow the sorted ones in
+                    // source order, so no row keeps a product it showed before the sort.
+                    sortStockList.AddRange(toSortList.Where(s => !sortStockList.Any(q => q.ProdCode == s.ProdCode)).ToList());
                 }
                 foreach (var stock in noData)
                 {
@@ -359,6 +372,12 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     isSortingNow = false;
                 }));
             });
+            // A failed sort ends here, so pushes and the next re-sort go on.
+            task.ContinueWith(t =>
+            {
+                UcfContext.LogError(t.Exception.ToString(), null);
+                isSortingNow = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
             task.Start();
         }
 

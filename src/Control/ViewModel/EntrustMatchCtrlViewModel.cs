@@ -451,6 +451,11 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             else
             {
                 TotalCount = EntrustDataSource.Count;
+                // A shorter list brings a later page back to the last page that holds orders.
+                if (TotalCount > 0 && PageSize > 0 && (CurrentPageIndex - 1) * PageSize >= TotalCount)
+                {
+                    CurrentPageIndex = (TotalCount - 1) / PageSize + 1;
+                }
                 // 更新分页数据
                 UpdatePagedData();
             }
@@ -497,8 +502,9 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 var newEntrustNoList =
                     newPagedData?.Select(item => item.EntrustNo);
                 // When the visible page shows the same order numbers in the same order, only
-                // RemainQuantity is copied into the existing items. Bound rows are therefore not
-                // rebuilt on every refresh. Any other difference replaces the whole collection.
+                // RemainQuantity and the takeable flag are copied into the existing items. Bound
+                // rows are therefore not rebuilt on every refresh. Any other difference replaces
+                // the whole collection.
                 if (EntrustNoList.SequenceEqual(newEntrustNoList))
                 {
                     for (int i = 0; i < PagedEntrustDataSource.Count; i++)
@@ -507,6 +513,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         {
                             PagedEntrustDataSource[i].RemainQuantity = newPagedData[i].RemainQuantity;
                         }
+                        PagedEntrustDataSource[i].IsCanCrossDelist = newPagedData[i].IsCanCrossDelist;
                     }
                 }
                 else

@@ -137,20 +137,28 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         public void SubScribeStock(Stock stock)
         {
             // The snapshot is fetched on a pool thread. The subscription is only added after a
-            // snapshot arrives, so a null snapshot leaves the stock unsubscribed.
+            // snapshot arrives, so a null snapshot, an unknown market or a failed fetch leaves the
+            // stock unsubscribed.
             ThreadPool.QueueUserWorkItem((o) =>
             {
-                string prodCode = stock.ProdCode;
-                string marketKey = stock.HqTypeCode.Split('.').First(); //市场的第一个key :61
-                var mktValue = H5CommonData.MicMarketNoDic[marketKey];
-                var spotData = H5ServiceCaller.GetSpotQuoteOne(prodCode, mktValue);
+                try
+                {
+                    string prodCode = stock.ProdCode;
+                    string marketKey = stock.HqTypeCode.Split('.').First(); //市场的第一个key :61
+                    var mktValue = H5CommonData.MicMarketNoDic[marketKey];
+                    var spotData = H5ServiceCaller.GetSpotQuoteOne(prodCode, mktValue);
 
-                if (spotData == null)
-                    return;
+                    if (spotData == null)
+                        return;
 
-                SnapShotCaches.Instance.copy(stock, spotData);
-                H5ServiceCaller.AddSpotSubOne(mktValue, prodCode, SubScribeStockCallBack);
-                stock.IsSubScribe = true;
+                    SnapShotCaches.Instance.copy(stock, spotData);
+                    H5ServiceCaller.AddSpotSubOne(mktValue, prodCode, SubScribeStockCallBack);
+                    stock.IsSubScribe = true;
+                }
+                catch (Exception ex)
+                {
+                    UcfContext.LogError(ex.ToString());
+                }
             });
         }
 
@@ -311,6 +319,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 StockDataSource = new ObservableCollection<Stock>();
             }
 
+            // The selected item is one of the rows rewritten below, so its code is kept first.
+            string selectCode = DataGridSelectItem != null ? DataGridSelectItem.ProdCode : null;
             int sourceNum = StockSourceBefSort.Count; //主数据源的股票数量
             int dataGridNum = StockDataSource.Count; //数据表里现在股票的数量
             // Existing row objects are reused and their codes rewritten rather than replaced. For
@@ -381,7 +391,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 // otherwise the selection falls back to the first row.
                 Stock targetSock =
                     StockSourceBefSort.FirstOrDefault(
-                        q => q.ProdCode == DataGridSelectItem.ProdCode);
+                        q => q.ProdCode == selectCode);
                 if (targetSock != null)
                 {
                     DataGridSelectItem =
@@ -432,7 +442,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         StockBase sortStock = new StockBase()
                         {
                             ProdCode = stock.ProdCode,
-                            HqTypeCode = stock.HqTypeCode
+                            HqTypeCode = stock.HqTypeCode,
+                            ProdName = stock.ProdName
                         };
                         sortItemsList.Add(sortStock);
                     }
@@ -444,13 +455,16 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         string marketKey = tarSource[0].HqTypeCode.Split('.').FirstOrDefault();
 
                         //获取接口排序后list
-                        var afterSortList = H5ServiceCaller.SetDataGridSort(marketKey, sortItemsList, sortFieldName, sortType);
+                        var afterSortList = H5ServiceCaller.SetDataGridSort(marketKey, sortItemsList, sortFieldName, sortType) ?? new List<StockBase>();
+                        // Stocks the server did not return follow in source order, so no row keeps
+                        // a stock it showed before the sort.
+                        afterSortList.AddRange(sortItemsList.Where(s => !afterSortList.Any(q => q.ProdCode == s.ProdCode)).ToList());
 
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             // The selected code is captured before rows are rebound, so the
                             // selection can be found again afterwards.
-                            string prodCode = this.DataGridSelectItem.ProdCode;
+                            string prodCode = this.DataGridSelectItem != null ? this.DataGridSelectItem.ProdCode : null;
 
                             //数据绑定
                             for (int i = 0; i < afterSortList.Count; i++)
@@ -486,6 +500,12 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         isSortingNow = false;
                     }
                 });
+                // A failed sort ends here, so pushes and the next re-sort go on.
+                settingTask.ContinueWith(t =>
+                {
+                    UcfContext.LogError(t.Exception.ToString());
+                    isSortingNow = false;
+                }, TaskContinuationOptions.OnlyOnFaulted);
 
                 settingTask.Start();
             }

@@ -128,24 +128,31 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             ThreadPool.QueueUserWorkItem(
                 (_) =>
                 {                  
-                    string code = stock.ProdCode;
-                    // The market key is the text before the first '.' in HqTypeCode. An unknown
-                    // key makes the dictionary indexer throw inside the pool thread.
-                    string marketKey = Enumerable.First<string>(stock.HqTypeCode.Split('.'));
-                    int marketNo = H5CommonData.MicMarketNoDic[marketKey];
-                    SpotData spotData = H5ServiceCaller.GetSpotQuoteOne(code, marketNo);
-                    // Without a snapshot the stock is neither filled nor push-subscribed and stays
-                    // marked unsubscribed.
-                    if (spotData == null)
+                    try
                     {
-                        return;
-                    }
-                    SnapShotCaches.Instance.copy(stock, spotData);
-                    H5ServiceCaller.AddSpotSubOne(marketNo, code, SubScribeStockCallBack);
+                        string code = stock.ProdCode;
+                        // The market key is the text before the first '.' in HqTypeCode. An unknown
+                        // key or a failed fetch is logged, and the stock stays unsubscribed.
+                        string marketKey = Enumerable.First<string>(stock.HqTypeCode.Split('.'));
+                        int marketNo = H5CommonData.MicMarketNoDic[marketKey];
+                        SpotData spotData = H5ServiceCaller.GetSpotQuoteOne(code, marketNo);
+                        // Without a snapshot the stock is neither filled nor push-subscribed and stays
+                        // marked unsubscribed.
+                        if (spotData == null)
+                        {
+                            return;
+                        }
+                        SnapShotCaches.Instance.copy(stock, spotData);
+                        H5ServiceCaller.AddSpotSubOne(marketNo, code, SubScribeStockCallBack);
 
-                    // The flag is set last. Until then the push callback ignores quotes for this
-                    // row.
-                    stock.IsSubScribe = true;
+                        // The flag is set last. Until then the push callback ignores quotes for this
+                        // row.
+                        stock.IsSubScribe = true;
+                    }
+                    catch (Exception e)
+                    {
+                        UcfContext.LogError(e.ToString());
+                    }
                 }
             );
         }
@@ -227,6 +234,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 this.StockDataSource = new ObservableCollection<CCERStock>();
             }
 
+            // The selected item is one of the rows rewritten below, so its code is kept first.
+            string selectCode = this.DataGridSelectItem != null ? this.DataGridSelectItem.ProdCode : null;
             int sourceCount = this.StockSourceBefSort.Count;
             int btStockCount = this.StockDataSource.Count;
 
@@ -297,7 +306,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     this.isSortingNow = false;
                     return;
                 }
-                var stock = this.StockSourceBefSort.FirstOrDefault(q => q.ProdCode == this.DataGridSelectItem.ProdCode);
+                var stock = this.StockSourceBefSort.FirstOrDefault(q => q.ProdCode == selectCode);
                 if (stock != null)
                 {
                     this.DataGridSelectItem = this.StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
@@ -336,7 +345,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                             var temp = new StockBase
                             {
                                 ProdCode = item.ProdCode,
-                                HqTypeCode = item.HqTypeCode
+                                HqTypeCode = item.HqTypeCode,
+                                ProdName = item.ProdName
                             };
 
                             stocklist.Add(temp);
@@ -346,12 +356,15 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                             // The market key comes from the first row only, so one server sort
                             // request covers every row with that row's market.
                             string key = tempSource[0].HqTypeCode.Split('.').FirstOrDefault();
-                            var sortStockList = H5ServiceCaller.SetDataGridSort(key, stocklist, sortFieldName, sortType);
+                            var sortStockList = H5ServiceCaller.SetDataGridSort(key, stocklist, sortFieldName, sortType) ?? new List<StockBase>();
+                            // Products the server did not return follow in source order, so no
+                            // row keeps a product it showed before the sort.
+                            sortStockList.AddRange(stocklist.Where(s => !sortStockList.Any(q => q.ProdCode == s.ProdCode)).ToList());
                             // The server sort runs on the task. Rows are then rewritten on the UI
                             // thread because StockDataSource is bound to the grid.
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                string selectCode = this.DataGridSelectItem.ProdCode;
+                                string selectCode = this.DataGridSelectItem != null ? this.DataGridSelectItem.ProdCode : null;
                                 for (int i = 0; i < sortStockList.Count; i++)
                                 {
                                     // Results beyond the current row count are ignored, and rows
@@ -389,6 +402,12 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         return;
                     }
                 );
+                // A failed sort ends here, so pushes and the next re-sort go on.
+                task.ContinueWith(t =>
+                {
+                    UcfContext.LogError(t.Exception.ToString());
+                    this.isSortingNow = false;
+                }, TaskContinuationOptions.OnlyOnFaulted);
                 task.Start();
             }
             catch (Exception e)

@@ -103,22 +103,29 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             ThreadPool.QueueUserWorkItem(delegate
             {
-                var stockCode = stock.ProdCode;
-                var market = stock.HqTypeCode.Split('.').First();
-                int nMarket = H5CommonData.MicMarketNoDic[market];
-                // The subscription is made before the snapshot is fetched, so there is no gap
-                // where a price change is missed. A null snapshot leaves the stock subscribed but
-                // without values.
-                H5ServiceCaller.AddSpotSubOne(nMarket, stockCode, SubScribeStockCallBack);
-                stock.IsSubScribe = true;
-                var dmtQuoteStaticCaches = H5ServiceCaller.GetSpotQuoteOne(stockCode, nMarket);
-                if (dmtQuoteStaticCaches == null)
+                try
                 {
-                    return;
+                    var stockCode = stock.ProdCode;
+                    var market = stock.HqTypeCode.Split('.').First();
+                    int nMarket = H5CommonData.MicMarketNoDic[market];
+                    // The subscription is made before the snapshot is fetched, so there is no gap
+                    // where a price change is missed. A null snapshot leaves the stock subscribed but
+                    // without values. An unknown market or a failed fetch is logged.
+                    H5ServiceCaller.AddSpotSubOne(nMarket, stockCode, SubScribeStockCallBack);
+                    stock.IsSubScribe = true;
+                    var dmtQuoteStaticCaches = H5ServiceCaller.GetSpotQuoteOne(stockCode, nMarket);
+                    if (dmtQuoteStaticCaches == null)
+                    {
+                        return;
+                    }
+                    else
+                    {
+                        SnapShotCaches.Instance.copy(stock, dmtQuoteStaticCaches);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    SnapShotCaches.Instance.copy(stock, dmtQuoteStaticCaches);
+                    UcfContext.LogError(ex.ToString());
                 }
             });
         }
@@ -201,7 +208,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     var stock = StockDataSource.FirstOrDefault(q => q.ProdCode == spotdata.ProdCode);
                     if (stock != null)
                     {
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() => { StockDataSource.Remove(stock); }));
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() => { StockDataSource.Remove(stock); SortDataGridSource(); }));
                     }
                 }
                 // The source entry gets the latest snapshot on every push, whether the row was
@@ -227,6 +234,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             {
                 StockDataSource = new ObservableCollection<CCERStock>();
             }
+            // The selected item is one of the rows rewritten below, so its code is kept first.
+            string selectCode = DataGridSelectItem != null ? DataGridSelectItem.ProdCode : null;
             //刷新Quote里palate数据
             List<SpotSecu> stockList = new List<SpotSecu>();
             for (int i = 0; i < StockSourceBefSort.Count; i++)
@@ -337,7 +346,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 }
                 else
                 {
-                    var sourceStock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == DataGridSelectItem.ProdCode);
+                    var sourceStock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == selectCode);
                     if (sourceStock != null)
                     {
                         DataGridSelectItem = StockDataSource.FirstOrDefault(q => q.ProdCode == sourceStock.ProdCode);
