@@ -399,20 +399,20 @@ namespace H5SDK.QuotaModule
             // because only the UI thread may show windows.
             bw.DoWork += (sender, args) =>
             {
-                //调用导出方法。并反回导出之后的文件完整名称
+                //调用导出方法。成功返回空串，失败返回错误信息
                 string finalSaveName = ExcelHelper.ExportToExcel(stockDataTable, filePath, 1);
                 if (finalSaveName == string.Empty)
                 {
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
 
-                        if (MessageBoxResult.Yes == HsMessageBox.Show(Application.Current.MainWindow, string.Format("Excel表格已保存至{0}中，是否立即浏览？", finalSaveName), EirtConfig.MsgInfo, MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes))
+                        if (MessageBoxResult.Yes == HsMessageBox.Show(Application.Current.MainWindow, string.Format("Excel表格已保存至{0}中，是否立即浏览？", filePath), EirtConfig.MsgInfo, MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes))
                         {
                             try
                             {
                                 // Opens the file with whatever program the shell associates with
                                 // it. Any failure is only logged and is not shown to the user.
-                                System.Diagnostics.Process.Start(filePath);
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
                             }
                             catch (Exception er)
                             {
@@ -464,10 +464,10 @@ namespace H5SDK.QuotaModule
                     }
                     else
                     {
-                        // Every visible column name other than "Sn" must be a Stock property with
-                        // a non-null value. Otherwise GetProperty returns null, or ToString
-                        // throws.
-                        value = property.GetValue(stock, null).ToString();
+                        // Every visible column name other than "Sn" must be a Stock property.
+                        // Otherwise GetProperty returns null. A null value is written as an empty
+                        // cell.
+                        value = Convert.ToString(property.GetValue(stock, null));
                     }
                     // The unit is appended to the formatted value, so a LastPx of 12.5 is exported
                     // as "12.5元".
@@ -504,7 +504,7 @@ namespace H5SDK.QuotaModule
                 {
                     Type type = stock.GetType();
                     PropertyInfo property = type.GetProperty(col.Key);
-                    string value = property.GetValue(stock, null).ToString();
+                    string value = Convert.ToString(property.GetValue(stock, null));
                     stocklist.Add(value);
                 }
                 stocks.Add(stocklist);

@@ -342,7 +342,7 @@ namespace H5SDK.QuotaModule
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         //保存成功，询问用户是否打开
-                        var msgR = HsMessageBox.Show(Application.Current.MainWindow, string.Format("{0}\r\n是否立即打开？",result), CBGEXConfig.MsgInfo, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Asterisk, System.Windows.MessageBoxResult.Yes);
+                        var msgR = HsMessageBox.Show(Application.Current.MainWindow, string.Format("已保存至{0}\r\n是否立即打开？", filePath), CBGEXConfig.MsgInfo, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Asterisk, System.Windows.MessageBoxResult.Yes);
                         if (msgR == System.Windows.MessageBoxResult.Yes)
                         {
                             // Opens the file with its associated program. A failure here is only
@@ -399,8 +399,8 @@ namespace H5SDK.QuotaModule
                     else
                     {
                         // Every other visible column name must be a public property of the stock's
-                        // runtime type, and that property must hold a non-null value.
-                        vaule = _property.GetValue(_Stock, null).ToString();
+                        // runtime type. A null value is written as an empty cell.
+                        vaule = Convert.ToString(_property.GetValue(_Stock, null));
                     }
 
                     // The sign is only appended to the text, with no scaling: "1.25" becomes
@@ -430,7 +430,7 @@ namespace H5SDK.QuotaModule
 
                     // This overload has no "Order" or percent handling, so every visible column,
                     // "Order" included, is read as a property.
-                    string vaule = _property.GetValue(_Stock, null).ToString();
+                    string vaule = Convert.ToString(_property.GetValue(_Stock, null));
 
                     valueList.Add(vaule);
                 }

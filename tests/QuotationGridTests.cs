@@ -131,5 +131,16 @@ namespace H5SDK.QuotaModule.Tests
             Assert.Equal(new object[] { "2", "CCER1003", "广东红树林营造" }, table.Rows[1].ItemArray.Take(3));
             Assert.Equal(Host.Stock("CCER1001").PxChangeRate + "%", table.Rows[0]["涨幅"]);
         }
+
+        [Fact]
+        public void ExportWritesAnUnsetNameAsAnEmptyCell()
+        {
+            QuotationGridViewModel screen = Screen(11111);
+            screen.ChangeColumnHeader("SaleDatagrid");
+
+            DataTable table = screen.GetSaveFileStocks("新品", new List<Stock> { new CCERStock { ProdCode = "CCER9001" } });
+
+            Assert.Equal(new object[] { "1", "CCER9001", "" }, table.Rows[0].ItemArray.Take(3));
+        }
     }
 }

@@ -562,12 +562,12 @@ namespace H5SDK.QuotaModule.ViewModel
                     // Dispatcher.
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        MessageBoxResult mbr = HsMessageBox.Show(Application.Current.MainWindow, string.Format("{0}\r\n是否立即打开？", $"{result}"), CBGEXConfig.MsgInfo, MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.Yes);
+                        MessageBoxResult mbr = HsMessageBox.Show(Application.Current.MainWindow, string.Format("已保存至{0}\r\n是否立即打开？", filePath), CBGEXConfig.MsgInfo, MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.Yes);
                         if (mbr == MessageBoxResult.Yes)
                         {
                             try
                             {
-                                System.Diagnostics.Process.Start(filePath);
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
                             }
                             catch (Exception ex)
                             {
