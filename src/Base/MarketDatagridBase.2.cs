@@ -69,7 +69,7 @@ namespace H5SDK.QuotaModule.Base
                         // cell style comes from application resources. FindResource throws if a
                         // key is missing. A resource of the wrong type becomes null through 'as'.
                         orderCol.HeaderStyle = FindResource(configCol.Name + "_head") as System.Windows.Style;
-                        orderCol.CellStyle = Application.Current.FindResource(configCol.Name + "_head") as System.Windows.Style;
+                        orderCol.CellStyle = Application.Current.FindResource("cell_style_percent_aver") as System.Windows.Style;
                         orderCol.Binding = new Binding(configCol.Name);
                         // Adding the same name twice in the column list throws ArgumentException,
                         // so each configured name must be unique. Names not listed in the switch

@@ -496,10 +496,10 @@ namespace H5SDK.QuotaModule.View
                 double totalLength = QuoteScroll.Maximum + QuoteScroll.ViewportSize; //滚动条的总长度
                 double ActualWidth = QuoteScroll.ActualWidth - btnHorizonOffset * 2; //纯轨道的长度
                 //鼠标点击位置的长度 主要下面这一行计算获取当前鼠标点击代表的滚动条长度，推算出当前的滚动条值
-                double perUnit = e.GetPosition(e.Source as FrameworkElement).X;
+                double perUnit = e.GetPosition(sender as FrameworkElement).X;
                 curValue = totalLength / ActualWidth * perUnit;
                 scrollView.ScrollToHorizontalOffset(curValue);
-                QuoteScroll.Value = curValue;
+                QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, curValue);
                 // Marking the event handled stops the track's own page step from moving the offset
                 // again after the jump.
                 e.Handled = true;
@@ -1049,7 +1049,7 @@ namespace H5SDK.QuotaModule.View
                     if (newoffset != null)
                     {
                         scrollView.ScrollToHorizontalOffset(Convert.ToDouble(newoffset));
-                        QuoteScroll.Value = Convert.ToDouble(newoffset);
+                        QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Convert.ToDouble(newoffset));
                     }
                 }
                 else if (value.curKey == Key.Left)
@@ -1059,7 +1059,7 @@ namespace H5SDK.QuotaModule.View
                     if (newoffset != null)
                     {
                         scrollView.ScrollToHorizontalOffset(Convert.ToDouble(newoffset));
-                        QuoteScroll.Value = Convert.ToDouble(newoffset);
+                        QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Convert.ToDouble(newoffset));
                     }
                 }
             }

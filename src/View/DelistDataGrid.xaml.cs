@@ -242,6 +242,7 @@ namespace H5SDK.QuotaModule.View
             }
 
             //系统板块，板块内含板块
+            GlobalData.AllSystemBoardItem.Clear();
             foreach (var boardGroup in Database.AllBlockGroupList)
             {
                 ListBoxItem item = new ListBoxItem();
@@ -257,6 +258,7 @@ namespace H5SDK.QuotaModule.View
                 item.Style = this.FindResource("SystemItemStyle") as Style;
 
                 HsContextMenu contextMenu;
+                List<MenuItem> boardItems = new List<MenuItem>();
                 // Each board becomes a menu item whose DataContext has type "SS" and market code
                 // "market.boardId". MenuItem_Click copies that DataContext onto the tab.
                 foreach (var board in boardGroup.Value.BoardList)
@@ -267,10 +269,11 @@ namespace H5SDK.QuotaModule.View
                     MenuItem check = new MenuItem() { Header = board.BoardName, CommandParameter = board, DataContext = tag2 };
                     check.Click += this.MenuItem_Click;
                     GlobalData.AllSystemBoardItem.Add(check);
+                    boardItems.Add(check);
                 }
-                // The menu's ItemsSource is the shared GlobalData.AllSystemBoardItem list, not a
-                // list built per group.
-                contextMenu = new HsContextMenu { ItemsSource = GlobalData.AllSystemBoardItem };
+                // Each group's menu lists its own boards; the shared GlobalData.AllSystemBoardItem
+                // holds the boards of every group, made anew with the menu.
+                contextMenu = new HsContextMenu { ItemsSource = boardItems };
                 item.ContextMenu = contextMenu;
                 item.Margin = new Thickness(1, 0, 0, 0);
                 MarketMenu.Items.Add(item);
@@ -574,11 +577,11 @@ namespace H5SDK.QuotaModule.View
             {
                 // 计算出跳转的目标位置 
                 newOffset = (QuoteScroll.Maximum + QuoteScroll.ViewportSize) / (QuoteScroll.ActualWidth - HorizontalSmallBtnWidth * 2)
-                        * Mouse.GetPosition(e.Source as FrameworkElement).X;
+                        * Mouse.GetPosition(sender as FrameworkElement).X;
 
                 // 跳转到目标位置 
                 this.DataGridScrollView.ScrollToHorizontalOffset(newOffset);
-                this.QuoteScroll.Value = newOffset;
+                this.QuoteScroll.SetCurrentValue(RangeBase.ValueProperty, newOffset);
 
                 // Handled stops the Track from also applying its own page step.
                 e.Handled = true;
@@ -1298,7 +1301,7 @@ namespace H5SDK.QuotaModule.View
                     if (offset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(offset));
-                        QuoteScroll.Value = Convert.ToDouble(offset);
+                        QuoteScroll.SetCurrentValue(RangeBase.ValueProperty, Convert.ToDouble(offset));
                     }
                 }
                 else if (value.curKey == Key.Left)
@@ -1308,7 +1311,7 @@ namespace H5SDK.QuotaModule.View
                     if (offset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(offset));
-                        QuoteScroll.Value = Convert.ToDouble(offset);
+                        QuoteScroll.SetCurrentValue(RangeBase.ValueProperty, Convert.ToDouble(offset));
                     }
                 }
             }
@@ -1698,6 +1701,10 @@ namespace H5SDK.QuotaModule.View
                     // Publishing CustomBoardList makes this control rename, remove and add its
                     // custom tabs.
                     UcfContext.EventAggregator.Publish<List<string>>(new List<string>(Database.OptionStockList.Keys), false, "CustomBoardList");
+                }
+                else
+                {
+                    HsMessageBox.Show("重命名自定义板块失败！" + outMsg);
                 }
             }
         }

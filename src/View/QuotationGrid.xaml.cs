@@ -615,6 +615,13 @@ namespace H5SDK.QuotaModule.View
             }
             else if (temp.Tag.ToString() == "DeleteOption")
             {
+                // In a favourite group's tab the product leaves the group shown (and its rows);
+                // elsewhere it leaves the configured group.
+                if (!string.IsNullOrEmpty(quote_datagrid.optionalName))
+                {
+                    quote_datagrid.DeleteOptionalStock();
+                    return;
+                }
                 addToCustomQuotation();
                 XMLOperate.Instance.SaveOptionalStock(Database.OptionStockList);
             }
@@ -944,8 +951,9 @@ namespace H5SDK.QuotaModule.View
                 {
                     ListBoxItem menu = item as ListBoxItem;
                     // A favourites tab whose caption names a group that no longer exists is reset
-                    // to the first group. items[0] requires OptionalTabItems to be non-empty.
-                    if (menu.Tag is ObservableCollection<string> && !items.Contains(menu.Content.ToString()))
+                    // to the first group, as is a tab built when no group existed (no caption).
+                    // items[0] requires OptionalTabItems to be non-empty.
+                    if (menu.Tag is ObservableCollection<string> && !items.Contains(Convert.ToString(menu.Content)))
                     {
                         menu.Content = items[0];
                     }
@@ -994,7 +1002,7 @@ namespace H5SDK.QuotaModule.View
                     if (horOffset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(horOffset));
-                        QuoteScroll.Value = Convert.ToDouble(horOffset);
+                        QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Convert.ToDouble(horOffset));
                     }
                 }
                 else if (value.curKey == Key.Left)
@@ -1004,7 +1012,7 @@ namespace H5SDK.QuotaModule.View
                     if (horOffset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(horOffset));
-                        QuoteScroll.Value = Convert.ToDouble(horOffset);
+                        QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Convert.ToDouble(horOffset));
                     }
                 }
             }
@@ -1096,12 +1104,12 @@ namespace H5SDK.QuotaModule.View
                     // button width 24 give 1000 / 500 = 2 content pixels per track pixel, so a
                     // click at X = 150 scrolls to 300.
                     Value = Value / (QuoteScroll.ActualWidth - HorizontalSmallBtnWidth * 2);
-                    // X is measured relative to the element that raised the event, so the result
-                    // assumes that element starts where the track starts.
-                    Value = Value * Mouse.GetPosition(e.Source as FrameworkElement).X;
+                    // X is measured relative to the track (the sender), whichever of its parts
+                    // was clicked.
+                    Value = Value * Mouse.GetPosition(sender as FrameworkElement).X;
                 }
                 DataGridScrollView.ScrollToHorizontalOffset(Value);
-                QuoteScroll.Value = Value;
+                QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Value);
                 e.Handled = true;//必须加上此句话，否则滑块自动增长、慢步增加事件仍触发
             }
         }

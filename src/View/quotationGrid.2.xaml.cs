@@ -911,7 +911,7 @@ namespace H5SDK.QuotaModule.View
                         // The viewer and the bar are set separately because the bar's value
                         // binding is one way and a local set replaces it.
                         this.innerScrollViewer.ScrollToHorizontalOffset(Convert.ToDouble(nextValue));
-                        this.QuoteScroll.Value = Convert.ToDouble(nextValue);
+                        this.QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Convert.ToDouble(nextValue));
                     }
                 }
                 if (value.curKey == System.Windows.Input.Key.Left)
@@ -924,7 +924,7 @@ namespace H5SDK.QuotaModule.View
                     if (nextValue != null)
                     {
                         this.innerScrollViewer.ScrollToHorizontalOffset(Convert.ToDouble(nextValue));
-                        this.QuoteScroll.Value = Convert.ToDouble(nextValue);
+                        this.QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, Convert.ToDouble(nextValue));
                     }
                 }
             }
@@ -1012,13 +1012,13 @@ namespace H5SDK.QuotaModule.View
                 // minus both line buttons and stands for Maximum + ViewportSize. For example,
                 // Maximum 900, ViewportSize 100, ActualWidth 560 and lineButtonWidth 30 give 1000
                 // / 500 = 2 units per pixel, so a click at X 120 scrolls to 240.
-                nowX = (QuoteScroll.Maximum + QuoteScroll.ViewportSize) / (QuoteScroll.ActualWidth - lineButtonWidth * 2) * Mouse.GetPosition(e.Source as FrameworkElement).X;
+                nowX = (QuoteScroll.Maximum + QuoteScroll.ViewportSize) / (QuoteScroll.ActualWidth - lineButtonWidth * 2) * Mouse.GetPosition(sender as FrameworkElement).X;
 
                 //新代码把值赋给scollviewer
                 innerScrollViewer.ScrollToHorizontalOffset(nowX);
 
                 //把滚动值设置到滚动条上
-                this.QuoteScroll.Value = nowX;
+                this.QuoteScroll.SetCurrentValue(ScrollBar.ValueProperty, nowX);
 
                 // Marks the click handled so the track's own page step does not move the value
                 // again after the jump.
