@@ -67,6 +67,14 @@ namespace H5SDK.QuotaModule.View
         /// </summary>
         private void EntrustMatchQuotation_Loaded(object sender, RoutedEventArgs e)
         {
+            // Unloaded releases the shared events; a panel loaded again takes them again.
+            LayoutOperation.CurLayout.curPluginIdChanged -= new LayoutOperation.CurPluginIdChanged(PluginIdChanged);
+            LayoutOperation.CurLayout.curPluginIdChanged += new LayoutOperation.CurPluginIdChanged(PluginIdChanged);
+            if (LayoutOperation.CurLayout.CurPluginId == 1006)
+            {
+                Database.OnQuoteStockChangeEvent -= QuoteStockChangeEvent;
+                Database.OnQuoteStockChangeEvent += QuoteStockChangeEvent;
+            }
             if (this.ViewModel != null)
             {
                 this.ViewModel.CurrentStock = Database.QuoteStock;
@@ -78,6 +86,14 @@ namespace H5SDK.QuotaModule.View
                 topViewTabControl.SelectedIndex = 0;
             }
             ApplyTopViewBySelectedIndex();
+        }
+        /// <summary>
+        /// 卸载事件: the shared layout and quote events would keep a closed panel alive and called
+        /// </summary>
+        private void EntrustMatchQuotation_Unloaded(object sender, RoutedEventArgs e)
+        {
+            LayoutOperation.CurLayout.curPluginIdChanged -= new LayoutOperation.CurPluginIdChanged(PluginIdChanged);
+            Database.OnQuoteStockChangeEvent -= QuoteStockChangeEvent;
         }
         /// <summary>
         /// 产品改变事件

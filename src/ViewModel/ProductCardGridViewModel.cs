@@ -232,9 +232,9 @@ namespace H5SDK.QuotaModule.ViewModel
                 //查询商品的行情
                 QueryEntrustData((List<QuotoInfoModel> BuyData) =>
                 {
-                    // Copy the current cards so the callback thread enumerates a snapshot instead
-                    // of the bound collection.
-                    ObservableCollection<ProductCardModel> ProductCardList = new ObservableCollection<ProductCardModel>(ProductCards);
+                    // Copy the current cards on the UI thread, which fills the bound collection, so
+                    // the callback thread enumerates a snapshot instead of the bound collection.
+                    ObservableCollection<ProductCardModel> ProductCardList = Application.Current.Dispatcher.Invoke(() => new ObservableCollection<ProductCardModel>(ProductCards));
                     if (ProductCardList != null && ProductCardList.Count > 0)
                     {
                         QuotoInfoModel infoModel = new QuotoInfoModel();
