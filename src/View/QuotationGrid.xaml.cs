@@ -588,9 +588,9 @@ namespace H5SDK.QuotaModule.View
             else if (temp.Tag.ToString() == "ExportFile")
             {
                 SaveFileDialog saveDialog = new SaveFileDialog();
-                string content = (MarketMenu.SelectedItem as ListBoxItem).Content.ToString();
+                string content = Convert.ToString((MarketMenu.SelectedItem as ListBoxItem).Content);
                 // The default file name is the selected tab's caption, or QuoteExport when the
-                // caption is empty.
+                // caption is empty or missing (a favourites tab built before any group).
                 saveDialog.FileName = content == string.Empty ? "QuoteExport" : content;
                 saveDialog.Filter = "Excel文件 | *.xlsx; *.xls | Excel_xlsx格式文件(*.xlsx) | *.xlsx | Excel_xls格式文件(*.xls) | *.xls";
                 if (saveDialog.ShowDialog() == true)
