@@ -46,7 +46,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// <summary>
         /// 当前排序列
         /// </summary>
-        DataGridColumn sortDirection;
+        DataGridColumn sortColumn;
 
         /*移动行所需*/
         /// <summary>
@@ -290,9 +290,9 @@ namespace H5SDK.QuotaModule.Control.View
         /// </summary>
         public void Cancel_Sorting()
         {
-            if (sortDirection != null)
+            if (sortColumn != null)
             {
-                sortDirection.SortDirection = null;
+                sortColumn.SortDirection = null;
                 this.ViewModel.CencelSort();
             }
         }

@@ -50,7 +50,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// <summary>
         /// This is the column sorted last, kept so Cancel_Sorting can clear its arrow.
         /// </summary>
-        private DataGridColumn sortDirection = null;
+        private DataGridColumn sortColumn = null;
 
         public CCERStock DraggedItem;
 
@@ -344,9 +344,9 @@ namespace H5SDK.QuotaModule.Control.View
         {
             // Only the column sorted last loses its arrow. If no column was ever sorted, nothing
             // happens.
-            if (sortDirection != null)
+            if (sortColumn != null)
             {
-                sortDirection.SortDirection = null;
+                sortColumn.SortDirection = null;
                 ViewModel.CencelSort();
             }
         }
@@ -776,13 +776,13 @@ namespace H5SDK.QuotaModule.Control.View
                 if (e.Column.SortDirection == ListSortDirection.Ascending)
                 {
                     e.Column.SortDirection = ListSortDirection.Descending;
-                    sortDirection = e.Column;
+                    sortColumn = e.Column;
                     sortDir = 1;
                 }
                 else
                 {
                     e.Column.SortDirection = ListSortDirection.Ascending;
-                    sortDirection = e.Column;
+                    sortColumn = e.Column;
                     sortDir = 0;
                 }
 

@@ -59,7 +59,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// <summary>
         /// 保存当前排序的列信息
         /// </summary>
-        DataGridColumn sortDirection;
+        DataGridColumn sortColumn;
         public Dictionary<string, DataGridColumn> DataGridAllColumns { get; set; }
 
         public ScrollViewer DataGridScrollView { get; set; }
@@ -237,9 +237,9 @@ namespace H5SDK.QuotaModule.Control.View
             // Does nothing unless a column was sorted through the header. Subscriptions are
             // dropped before the order is restored because the visible rows change, then the rows
             // now in view are subscribed.
-            if (sortDirection != null)
+            if (sortColumn != null)
             {
-                sortDirection.SortDirection = null;
+                sortColumn.SortDirection = null;
                 ClearDisplayStockAndUnsub();
                 ViewModel.CencelSort();
                 SetDisplayStocksAndSub();
@@ -736,13 +736,13 @@ namespace H5SDK.QuotaModule.Control.View
                 if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                 {
                     e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
-                    sortDirection = e.Column;
+                    sortColumn = e.Column;
                     sortDiection = 1;
                 }
                 else
                 {
                     e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
-                    sortDirection = e.Column;
+                    sortColumn = e.Column;
                     sortDiection = 0;
                 }
                 //根据可视区域当前的行数排序

@@ -247,9 +247,9 @@ namespace H5SDK.QuotaModule.Control.View
         {
             // Does nothing when no sort column was recorded. Otherwise it clears the header arrow
             // and has the view model drop the sort.
-            if (sortDirection != null)
+            if (sortColumn != null)
             {
-                sortDirection.SortDirection = null;
+                sortColumn.SortDirection = null;
                 ViewModel.CencelSort();
             }
         }
@@ -692,7 +692,7 @@ namespace H5SDK.QuotaModule.Control.View
         // 表头的时候，点击表头改变时使用
      
         //记录之前的列（注意不是之前的列头，references类型）
-        private DataGridColumn sortDirection = null;
+        private DataGridColumn sortColumn = null;
 
         //在行情界面，移动选中grid中的列
         public Nullable<double> MoveColumn(Double rate, Key key)
