@@ -957,7 +957,7 @@ namespace H5SDK.QuotaModule.View
         private void DelistQuotation_Loaded(object sender, RoutedEventArgs e)
         {
             InitialQuotationData(this.ViewModel.MenuId);
-            quote_datagrid.IntialnmContextMenu(XmlGrobal.GB_DelistRightMenuCell, datagridMenuItem_Click);
+            quote_datagrid.InitialContextMenu(XmlGrobal.GB_DelistRightMenuCell, datagridMenuItem_Click);
             InitialDataGridScrollViewer();
             InitialMarketMenu();
             MarketMenu.MouseLeftButtonUp -= MarketMenu_MouseLeftButtonUp;

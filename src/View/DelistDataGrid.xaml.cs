@@ -1107,7 +1107,7 @@ namespace H5SDK.QuotaModule.View
             // the menu build (which already loads the first tab). The filters are reset last,
             // which reloads again.
             this.InitialQuotationData(this.ViewModel.MenuId);
-            quote_datagrid.IntialnmContextMenu(XmlGlobal.GB_DelistRightMenuCell, datagridMenuItem_Click);
+            quote_datagrid.InitialContextMenu(XmlGlobal.GB_DelistRightMenuCell, datagridMenuItem_Click);
             this.InitalOutHorizontalScroll();
             this.InitialMarketMenu();
 

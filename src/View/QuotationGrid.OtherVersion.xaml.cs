@@ -825,7 +825,7 @@ namespace H5SDK.QuotaModule.View
                     }
                 }
             }
-            quote_datagrid.IntialnmContextMenu(headerMenuList, datagridMenuItem_Click);
+            quote_datagrid.InitialContextMenu(headerMenuList, datagridMenuItem_Click);
 
             // Scroll parts are looked up in Loaded because the template parts exist only once the
             // visual tree is built.

@@ -897,7 +897,7 @@ namespace H5SDK.QuotaModule.View
                     }
                 }
             }
-            quote_datagrid.IntialnmContextMenu(dic, datagridMenuItem_Click);
+            quote_datagrid.InitialContextMenu(dic, datagridMenuItem_Click);
             #endregion
 
             // This must run after Loaded, because the inner ScrollViewer and scrollbar template

@@ -316,7 +316,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// <summary>
         /// Datagrid菜单
         /// </summary>
-        public void IntialnmContextMenu(Dictionary<string, string> menuList, RoutedEventHandler clickEvent)
+        public void InitialContextMenu(Dictionary<string, string> menuList, RoutedEventHandler clickEvent)
         {
             foreach (var menu in menuList)
             {
@@ -371,7 +371,7 @@ namespace H5SDK.QuotaModule.Control.View
         private void ContextMenu_Loaded(object sender, RoutedEventArgs e)
         {
             // An empty favourites name shows "remove", any other name shows "add". Both menu items
-            // must already be built by IntialnmContextMenu.
+            // must already be built by InitialContextMenu.
             if (this.optionalName == string.Empty)
             {
                 this.removeOptionalMenuItem.Visibility = Visibility.Visible;

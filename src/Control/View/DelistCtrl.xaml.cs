@@ -316,7 +316,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// </summary>
         /// <param name="menuList"></param>
         /// <param name="clickEvent"></param>
-        public void IntialnmContextMenu(Dictionary<string, string> menuList, RoutedEventHandler clickEvent)
+        public void InitialContextMenu(Dictionary<string, string> menuList, RoutedEventHandler clickEvent)
         {
             foreach (var menuItem in menuList)
             {

@@ -218,7 +218,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// </summary>
         /// <param name="menuList"></param>
         /// <param name="clickEvent"></param>
-        public void IntialnmContextMenu(Dictionary<string, string> menuList, RoutedEventHandler clickEvent)
+        public void InitialContextMenu(Dictionary<string, string> menuList, RoutedEventHandler clickEvent)
         {
             foreach (KeyValuePair<string, string> value in menuList)
             {

@@ -205,7 +205,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// </summary>
         /// <param name="menuList"></param>
         /// <param name="clickEvent"></param>
-        public void IntialnmContextMenu(Dictionary<string, string> menuList, System.Windows.RoutedEventHandler clickEvent)
+        public void InitialContextMenu(Dictionary<string, string> menuList, System.Windows.RoutedEventHandler clickEvent)
         {
             foreach (KeyValuePair<string, string> keyvalue in menuList)
             {
