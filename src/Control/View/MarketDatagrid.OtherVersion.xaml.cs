@@ -494,7 +494,7 @@ namespace H5SDK.QuotaModule.Control.View
 
             // When the selected stock is already in the self-chosen list, only the other entry is
             // shown. Otherwise only the first entry is shown.
-            if (!this.isOptionHas())
+            if (!this.IsSelectedStockInOptional())
             {
                 myShipOmenu.Visibility = Visibility.Visible;
                 othershipOmenu.Visibility = Visibility.Collapsed;
@@ -506,7 +506,7 @@ namespace H5SDK.QuotaModule.Control.View
             }
         }
 
-        public Boolean isOptionHas()
+        public Boolean IsSelectedStockInOptional()
         {
             Stock stockinfo = this.GetDatagridSelectItem();
             Boolean isOptionStock = false;

@@ -491,7 +491,7 @@ namespace H5SDK.QuotaModule.Control.View
                 QuickSell.Visibility = Visibility.Collapsed;
             }
             //添加自选股、删除自选股菜单项显示
-            if (!isOptionHas())
+            if (!IsSelectedStockInOptional())
             {
                 addOptionalMenu.Visibility = Visibility.Visible;
                 deleteOptionalMenu.Visibility = Visibility.Collapsed;
@@ -507,7 +507,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// 判断自选股里是否已经存在该股票
         /// </summary>
         /// <returns></returns>
-        public bool isOptionHas()
+        public bool IsSelectedStockInOptional()
         {
             var curstock = GetDatagridSelectItem();
             // Checks the default group named by the "StrOptional" app setting, not the
@@ -623,12 +623,12 @@ namespace H5SDK.QuotaModule.Control.View
 
                 }
                 //遍历隐藏行，在显示区域内进行订阅，不在显示区域取消订阅
-                foreach (CCERStock Stock in new List<CCERStock>(ViewModel.DisplayStocks))
+                foreach (CCERStock stock in new List<CCERStock>(ViewModel.DisplayStocks))
                 {
-                    if (!curStockList.Contains(Stock))
+                    if (!curStockList.Contains(stock))
                     {
-                        ViewModel.UnSubScribeStock(Stock);
-                        ViewModel.DisplayStocks.Remove(Stock);
+                        ViewModel.UnSubScribeStock(stock);
+                        ViewModel.DisplayStocks.Remove(stock);
                     }
                 }
 
@@ -727,29 +727,29 @@ namespace H5SDK.QuotaModule.Control.View
             // becomes Ascending. The numeric code is 0 for ascending and 1 for descending, the
             // same mapping the sort timer uses.
             e.Handled = true;//手动排序
-            string displayName = e.Column.SortMemberPath;
+            string bindingPath = e.Column.SortMemberPath;
             string name = string.Empty;
-            int sortDiection = 0;
-            if (SdkConnection.Instance.fieldNameDic.ContainsKey(displayName))
+            int sortDir = 0;
+            if (SdkConnection.Instance.fieldNameDic.ContainsKey(bindingPath))
             {
-                name = SdkConnection.Instance.fieldNameDic[displayName];
+                name = SdkConnection.Instance.fieldNameDic[bindingPath];
                 if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                 {
                     e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
                     sortColumn = e.Column;
-                    sortDiection = 1;
+                    sortDir = 1;
                 }
                 else
                 {
                     e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
                     sortColumn = e.Column;
-                    sortDiection = 0;
+                    sortDir = 0;
                 }
                 //根据可视区域当前的行数排序
                 int firstRow = 0;
                 int count = 0;
                 GetRowData(ref count, ref firstRow);
-                ViewModel.SetDataGridSort(name, sortDiection, count, firstRow);
+                ViewModel.SetDataGridSort(name, sortDir, count, firstRow);
                 // Stores the sort column, the property and the direction so the sort timer can
                 // repeat the server sort later.
                 ViewModel.SortFieldName = e.Column.SortMemberPath;
