@@ -130,9 +130,8 @@ namespace H5SDK.QuotaModule.Control.View
             var stock = ssDataGrid.SelectedItem as Stock;
             if (stock != null)
             {
-                string str_item = optionalName;
                 var boardId = "";
-                var board = Database.Database.OptionBoardList.Values.Where(q => q.BoardName.Equals(str_item)).FirstOrDefault();
+                var board = Database.Database.OptionBoardList.Values.Where(q => q.BoardName.Equals(optionalName)).FirstOrDefault();
 
                 // The server removal comes first. Local lists, the XML file and the board's
                 // StockList change only when it reports success. optionalName must be a board name
@@ -404,12 +403,12 @@ namespace H5SDK.QuotaModule.Control.View
         {
             int count = 0;
             int first = 0;
-            int countI = ViewModel.StockDataSource.Count;
+            int totalCount = ViewModel.StockDataSource.Count;
             GetRowData(ref count, ref first);
             //设置显示startRowHandle到endRowHandle的数据
             for (int i = first; i < first + count; i++)
             {
-                if (i < countI)
+                if (i < totalCount)
                 {
                     ViewModel.DisplayStocks.Add(ViewModel.StockDataSource[i]);
                 }
@@ -628,7 +627,7 @@ namespace H5SDK.QuotaModule.Control.View
             int firstRow = Convert.ToInt32(Math.Floor(DataGridScrollView.VerticalOffset));
             if (firstRow >= 0)
             {
-                List<Stock> tempStocks = new List<Stock>();
+                List<Stock> visibleStocks = new List<Stock>();
                 for (int i = firstRow; i < firstRow + curRowCount; i++)
                 {
                     //设置序号
@@ -638,7 +637,7 @@ namespace H5SDK.QuotaModule.Control.View
                     }
                     var stock = ViewModel.StockDataSource[i];
                     stock.Order = i + 1;
-                    tempStocks.Add(stock);
+                    visibleStocks.Add(stock);
                     if (!ViewModel.DisplayStocks.Contains(stock))
                     {
                         ViewModel.SubScribeStock(stock);
@@ -647,10 +646,10 @@ namespace H5SDK.QuotaModule.Control.View
                 }
                 // The loop works on a copy because DisplayStocks is modified inside it, and
                 // changing a list while enumerating it throws.
-                var tempDis = new List<CCERStock>(ViewModel.DisplayStocks);
-                foreach (var item in tempDis)
+                var displayStocksCopy = new List<CCERStock>(ViewModel.DisplayStocks);
+                foreach (var item in displayStocksCopy)
                 {
-                    if (!tempStocks.Contains(item))
+                    if (!visibleStocks.Contains(item))
                     {
                         ViewModel.UnSubScribeStock(item);
                         ViewModel.DisplayStocks.Remove(item);
@@ -1076,16 +1075,16 @@ namespace H5SDK.QuotaModule.Control.View
         {
             double dataGridHeight = this.ssDataGrid.ActualHeight;//表格总高度
             double width = this.ssDataGrid.ActualWidth;//表格总宽度
-            double datagridheight = dataGridHeight - this.ssDataGrid.ColumnHeaderHeight;
+            double rowsHeight = dataGridHeight - this.ssDataGrid.ColumnHeaderHeight;
             // Rows are laid out at a nominal 22 px and then stretched so a whole number fills the
             // grid. For example, a height of 500 minus a 28 px header leaves 472, which gives 21
             // rows at 22.476 px each. curRowCount sets the size of the subscribed window.
-            int counts = Convert.ToInt32(Math.Floor(datagridheight / 22.0));
+            int rowCount = Convert.ToInt32(Math.Floor(rowsHeight / 22.0));
             // A grid shorter than one row leaves the previous row height and count unchanged.
-            if (counts > 0)
+            if (rowCount > 0)
             {
-                this.ssDataGrid.RowHeight = datagridheight / counts;
-                curRowCount = counts;
+                this.ssDataGrid.RowHeight = rowsHeight / rowCount;
+                curRowCount = rowCount;
             }
         }
 
