@@ -157,11 +157,11 @@ namespace H5SDK.QuotaModule.Control.View
         /// </summary>
         public void GetDisplayColumns(string selectItemFlag)
         {
-            var quoationPres = this.ViewModel.GetQuotationCols(ViewModel.AllColumns);
+            var quotationCols = this.ViewModel.GetQuotationCols(ViewModel.AllColumns);
             foreach (var item in DataGridAllColumns)
             {
                 // 初始化列是否显示
-                if (quoationPres.ContainsKey(item.Key))
+                if (quotationCols.ContainsKey(item.Key))
                 {
                     item.Value.Visibility = Visibility.Visible;
                 }
@@ -197,7 +197,7 @@ namespace H5SDK.QuotaModule.Control.View
             {
                 if (col.Visibility == Visibility.Visible)
                 {
-                    ViewModel.AllColumns.FirstOrDefault(q => q.Header == col.Header.ToString()).Width = (double)col.Width.Value;
+                    ViewModel.AllColumns.FirstOrDefault(q => q.Header == col.Header.ToString()).Width = col.Width.Value;
                 }
             }
         }
@@ -708,7 +708,7 @@ namespace H5SDK.QuotaModule.Control.View
             popup1.PlacementRectangle = new Rect(e.GetPosition(this), desiredSize);
 
             var pos = e.GetPosition(ssDataGrid);
-            var row = UICommerHelp.TryFindFromPoint<DataGridRow>(ssDataGrid as UIElement, pos);
+            var row = UICommerHelp.TryFindFromPoint<DataGridRow>(ssDataGrid, pos);
             if (row is DataGridRow)
             {
                 this.ssDataGrid.SelectedItem = row.Item;
