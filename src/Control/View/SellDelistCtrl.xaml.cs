@@ -155,8 +155,8 @@ namespace H5SDK.QuotaModule.Control.View
                 // width. Width.Value keeps only the number, not the DataGridLength unit.
                 if (item.Visibility == Visibility.Visible)
                 {
-                    ConfigCol cols = this.ViewModel.AllColumns.FirstOrDefault(q => q.Header == item.Header.ToString());
-                    cols.Width = item.Width.Value;
+                    ConfigCol configCol = this.ViewModel.AllColumns.FirstOrDefault(q => q.Header == item.Header.ToString());
+                    configCol.Width = item.Width.Value;
                 }
             }
         }
@@ -492,14 +492,14 @@ namespace H5SDK.QuotaModule.Control.View
         private void listboxitem_Click(object sender, RoutedEventArgs e)
         {
             // Tag is bound to the row item, so this is the row's own Stock.
-            var tempStock = (sender as HsButton).Tag as Stock;
-            if (tempStock != null)
+            var stock = (sender as HsButton).Tag as Stock;
+            if (stock != null)
             {
                 BuySellFlag = "1";
 
                 // Both checks skip when LoadingHelper.IsLock is set, so a click while locked does
                 // nothing at all.
-                if (tempStock.SellOnePic == decimal.Zero && !LoadingHelper.IsLock)
+                if (stock.SellOnePic == decimal.Zero && !LoadingHelper.IsLock)
                 {
                     HsMessageBox.Show(System.Windows.Application.Current.MainWindow, "该商品暂无价格，无法获取挂牌信息!");
                     return;
@@ -507,7 +507,7 @@ namespace H5SDK.QuotaModule.Control.View
 
                 if (!LoadingHelper.IsLock)
                 {
-                    var winHangTrade = new WinHangTrade(tempStock, BuySellFlag, true, 0, true, 0, null);
+                    var winHangTrade = new WinHangTrade(stock, BuySellFlag, true, 0, true, 0, null);
                     winHangTrade.Owner = System.Windows.Application.Current.MainWindow;
                     winHangTrade.ShowDialog();
                 }
@@ -673,14 +673,14 @@ namespace H5SDK.QuotaModule.Control.View
             double h = this.ssDataGrid.ActualHeight;
             double w = this.ssDataGrid.ActualWidth;
 
-            double realcont = h- this.ssDataGrid.ColumnHeaderHeight;
+            double rowsHeight = h- this.ssDataGrid.ColumnHeaderHeight;
             // The local variable hides the field. 22 is the minimum row height, and rows are
             // stretched to fill the height exactly. For example, 500 high with a 30 header gives
             // 21 rows of about 22.38. At 0 rows the previous values stay.
-            int curRowCount= Convert.ToInt32(Math.Floor(realcont / 22));
+            int curRowCount= Convert.ToInt32(Math.Floor(rowsHeight / 22));
             if (curRowCount > 0)
             {
-                ssDataGrid.RowHeight = realcont / curRowCount;
+                ssDataGrid.RowHeight = rowsHeight / curRowCount;
                 this.curRowCount = curRowCount;
               
             }
