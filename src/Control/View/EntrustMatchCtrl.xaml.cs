@@ -113,14 +113,14 @@ namespace H5SDK.QuotaModule.Control.View
 			double actualHeight = ssDataGrid.ActualHeight;
 			if (actualHeight > 0.0 && ssDataGrid.ColumnHeaderHeight > 0.0)
 			{
-				double num = actualHeight - ssDataGrid.ColumnHeaderHeight;
+				double rowsHeight = actualHeight - ssDataGrid.ColumnHeaderHeight;
 				// The rows stretch to fill the grid exactly with at least 22 px each. For example,
 				// 250 height minus a 22 header leaves 228, floor(228/22)=10 rows, so each row is
 				// 22.8 px.
-				int num2 = Convert.ToInt32(Math.Floor(num / 22.0));
-				if (num2 > 0)
+				int rowCount = Convert.ToInt32(Math.Floor(rowsHeight / 22.0));
+				if (rowCount > 0)
 				{
-					ssDataGrid.RowHeight = num / (double)num2;
+					ssDataGrid.RowHeight = rowsHeight / rowCount;
 				}
 			}
 		}
