@@ -69,7 +69,7 @@ namespace H5SDK.QuotaModule.Control.View
             {
                 MenuItem menuitem = new MenuItem();
                 hm.Items.Add(menuitem);
-                CreatMenuItem(item, menuitem);
+                CreateMenuItem(item, menuitem);
             }
             bt.ContextMenu = hm;
             hm.IsOpen = false;
@@ -79,7 +79,7 @@ namespace H5SDK.QuotaModule.Control.View
         /// This recurses through Children to any depth. A node can be both clickable (when it has
         /// members) and a parent of a submenu.
         /// </summary>
-        private void CreatMenuItem(BlockInfo item, MenuItem menuitem)
+        private void CreateMenuItem(BlockInfo item, MenuItem menuitem)
         {
             menuitem.Header = item.Name;
             menuitem.Tag = item;
@@ -91,9 +91,9 @@ namespace H5SDK.QuotaModule.Control.View
             {
                 foreach (var it in item.Children)
                 {
-                    MenuItem menu1 = new MenuItem();
-                    menuitem.Items.Add(menu1);
-                    CreatMenuItem(it, menu1);
+                    MenuItem submenu = new MenuItem();
+                    menuitem.Items.Add(submenu);
+                    CreateMenuItem(it, submenu);
                 }
             }
         }
