@@ -293,7 +293,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (sortDirection != null)
             {
                 sortDirection.SortDirection = null;
-                this.ViewModel.CencelSort();
+                this.ViewModel.CancelSort();
             }
         }
 

@@ -348,7 +348,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (this.sortedColumn != null)
             {
                 this.sortedColumn.SortDirection = null;
-                this.ViewModel.CencelSort();
+                this.ViewModel.CancelSort();
             }
         }
 

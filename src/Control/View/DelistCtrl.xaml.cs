@@ -347,7 +347,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (sortDirection != null)
             {
                 sortDirection.SortDirection = null;
-                ViewModel.CencelSort();
+                ViewModel.CancelSort();
             }
         }
         #region ==========【数据处理方法】==========

@@ -253,7 +253,7 @@ namespace H5SDK.QuotaModule.Control.View
                 // view model restores the unsorted order, and the rows on screen are then
                 // subscribed again.
                 ClearDisplayStockAndUnsub();
-                this.ViewModel.CencelSort();
+                this.ViewModel.CancelSort();
                 SetDisplayStocksAndSub();
             }
         }

@@ -241,7 +241,7 @@ namespace H5SDK.QuotaModule.Control.View
             {
                 sortDirection.SortDirection = null;
                 ClearDisplayStockAndUnsub();
-                ViewModel.CencelSort();
+                ViewModel.CancelSort();
                 SetDisplayStocksAndSub();
             }
         }

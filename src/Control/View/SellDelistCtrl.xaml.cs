@@ -250,7 +250,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (sortDirection != null)
             {
                 sortDirection.SortDirection = null;
-                ViewModel.CencelSort();
+                ViewModel.CancelSort();
             }
         }
 

@@ -360,7 +360,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             }
             return dic;
         }
-        public void CencelSort()
+        public void CancelSort()
         {
             SortFieldName = string.Empty;
             CurSortDirection = null;

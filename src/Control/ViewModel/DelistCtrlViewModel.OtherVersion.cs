@@ -500,7 +500,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             return cols;
         }
 
-        public void CencelSort()
+        public void CancelSort()
         {
             this.SortFieldName = string.Empty;
             this.CurSortDirection = null;
@@ -599,7 +599,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         private void SortingItems(Stock s)
         {
             // Moves are made only while a sort field and a direction are both set. After
-            // CencelSort, pushes update values but never reorder rows.
+            // CancelSort, pushes update values but never reorder rows.
             if (!string.IsNullOrEmpty(SortFieldName) && CurSortDirection != null)
             {
                 List<Stock> newStocks = null;

@@ -511,7 +511,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 取消排序
         /// </summary>
-        public void CencelSort()
+        public void CancelSort()
         {
             // Sort state is cleared first, so pushes stop reordering, and then rows are rebuilt in
             // source order.

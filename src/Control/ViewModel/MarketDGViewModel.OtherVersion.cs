@@ -241,7 +241,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// </summary>
         private void PushSortStock(Stock stock)
         {
-            // Pushed moves only happen while a server sort is active; CencelSort clears these
+            // Pushed moves only happen while a server sort is active; CancelSort clears these
             // fields so pushes leave rows in place.
             if (string.IsNullOrEmpty(SortFieldName) ||
                 CurSortDirection == null) return;
@@ -585,7 +585,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 去除排序
         /// </summary>
-        public void CencelSort()
+        public void CancelSort()
         {
             SortFieldName = string.Empty;
             CurSortDirection = null;

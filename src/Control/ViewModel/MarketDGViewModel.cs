@@ -475,7 +475,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             return dic;
         }
 
-        public void CencelSort()
+        public void CancelSort()
         {
             this.SortFieldName = string.Empty;
             this.CurSortDirection = null;

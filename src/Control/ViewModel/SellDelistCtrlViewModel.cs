@@ -397,7 +397,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             return visableColumns;
         }
 
-        public void CencelSort()
+        public void CancelSort()
         {
             SortFieldName = string.Empty;
             CurSortDirection = null;
