@@ -76,12 +76,12 @@ namespace H5SDK.QuotaModule.Tests
             DelistDataGridViewModel screen = Screen();
             DelistCtrlViewModel rows = new DelistCtrlViewModel();
             rows.StockSourceBefSort = screen.SelectStockCodeList("南方林业", "SS.CCER.SB01.SB01", None, None, "", "");
-            rows.CreatSourceData();
+            rows.CreateSourceData();
             Assert.Same(rows.StockSourceBefSort[0], Database.QuoteStock);
 
             rows.DataGridSelectItem = rows.StockDataSource[1];
             rows.StockSourceBefSort = screen.SelectStockCodeList("ALL", "", new List<string> { "530000" }, None, "", "");
-            rows.CreatSourceData();
+            rows.CreateSourceData();
 
             Assert.Same(rows.StockDataSource[0], rows.DataGridSelectItem);
             Assert.Same(Host.Stock("CCER1001"), Database.QuoteStock);
@@ -93,7 +93,7 @@ namespace H5SDK.QuotaModule.Tests
             DelistDataGridViewModel screen = Screen();
             DelistCtrlViewModel rows = new DelistCtrlViewModel();
             rows.StockSourceBefSort = screen.SelectStockCodeList("ALL", "", None, None, "", "");
-            rows.CreatSourceData();
+            rows.CreateSourceData();
             CCERStock row = rows.StockDataSource.First(s => s.ProdCode == "CCER1001");
             rows.SubScribeStock(row);
             Host.WaitFor(() => row.SellOnePic == 63.60m);
@@ -109,7 +109,7 @@ namespace H5SDK.QuotaModule.Tests
         {
             DelistCtrlViewModel rows = new DelistCtrlViewModel();
             rows.StockSourceBefSort = Screen().SelectStockCodeList("ALL", "", None, None, "", "");
-            rows.CreatSourceData();
+            rows.CreateSourceData();
 
             // A test run has no WPF, so the sort fails inside its task as a failing quote service would.
             rows.SetDataGridSort("last_px", 0, 4, 0);

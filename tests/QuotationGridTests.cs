@@ -29,7 +29,7 @@ namespace H5SDK.QuotaModule.Tests
         private static MarketDGViewModel Grid(List<CCERStock> source)
         {
             MarketDGViewModel grid = new MarketDGViewModel { StockSourceBefSort = source };
-            grid.CreatSourceData();
+            grid.CreateSourceData();
             return grid;
         }
 
@@ -70,13 +70,13 @@ namespace H5SDK.QuotaModule.Tests
 
             // The selected product is still listed in the watchlist, so it stays selected.
             grid.StockSourceBefSort = screen.SelectStockCodeList(Host.Watchlist, "");
-            grid.CreatSourceData();
+            grid.CreateSourceData();
             Assert.Equal(new[] { "CCER1001", "CEA2401" }, Codes(grid.StockDataSource));
             Assert.Equal("CCER1001", grid.DataGridSelectItem.ProdCode);
 
             // A market chosen by its name; the selected product is not in it, so the first row is.
             grid.StockSourceBefSort = screen.SelectStockCodeList("碳排放配额");
-            grid.CreatSourceData();
+            grid.CreateSourceData();
             Assert.Equal(new[] { "CEA2401", "CEA2501", "CEAIDX" }, Codes(grid.StockDataSource));
             Assert.Same(Host.Stock("CEA2401"), Database.QuoteStock);
         }
@@ -113,7 +113,7 @@ namespace H5SDK.QuotaModule.Tests
 
             grid.RemoveOptionalStock(Database.OptionStockList[Host.Watchlist].First(s => s.ProdCode == "CEA2401"));
             // Cancelling or re-applying a sort rebuilds the rows from StockSourceBefSort.
-            grid.CreatSourceData();
+            grid.CreateSourceData();
 
             Assert.Equal(new[] { "CCER1001" }, Codes(grid.StockDataSource));
         }
@@ -127,7 +127,7 @@ namespace H5SDK.QuotaModule.Tests
 
             // The market lists CEA2401 first: the selected row object is rewritten with another product.
             grid.StockSourceBefSort = screen.SelectStockCodeList("碳排放配额");
-            grid.CreatSourceData();
+            grid.CreateSourceData();
 
             Assert.Equal("CEA2401", grid.DataGridSelectItem.ProdCode);
             Assert.Same(Host.Stock("CEA2401"), Database.QuoteStock);

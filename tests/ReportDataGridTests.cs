@@ -91,7 +91,7 @@ namespace H5SDK.QuotaModule.Tests
 
             buy.UnSubScribeDisplayStocks(null);
             buy.StockSourceBefSort = report.SelectBuyStockCodeList("ALL", string.Empty, new List<string> { "650000" }, None, string.Empty, string.Empty);
-            buy.CreatSourceData();
+            buy.CreateSourceData();
 
             Assert.Equal("CCER1002", buy.DataGridSelectItem.ProdCode);
             Assert.Same(Host.Stock("CCER1002"), Database.QuoteStock);
@@ -123,8 +123,8 @@ namespace H5SDK.QuotaModule.Tests
             sell.UnSubScribeDisplayStocks(null);
             buy.StockSourceBefSort = report.SelectBuyStockCodeList("ALL", string.Empty, areas, projects, startYear, endYear);
             sell.StockSourceBefSort = report.SelectSellStockCodeList("ALL", string.Empty, areas, projects, startYear, endYear);
-            buy.CreatSourceData();
-            sell.CreatSourceData();
+            buy.CreateSourceData();
+            sell.CreateSourceData();
         }
 
         private static IEnumerable<string> Codes(IEnumerable<COM.Model.CCERStock> rows)

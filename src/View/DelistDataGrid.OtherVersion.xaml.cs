@@ -707,7 +707,7 @@ namespace H5SDK.QuotaModule.View
             }
             #endregion
 
-            quote_datagrid.ViewModel.CreatSourceData();
+            quote_datagrid.ViewModel.CreateSourceData();
             // With no rows, the current stock is still refreshed so other panels do not keep a
             // stock from the previous list.
             if (quote_datagrid.ViewModel.StockDataSource.Count == 0)

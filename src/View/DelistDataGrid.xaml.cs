@@ -782,7 +782,7 @@ namespace H5SDK.QuotaModule.View
 
 
             // The old display set is unsubscribed before the source is replaced, and the new set
-            // is subscribed only at the end, after CreatSourceData has built it.
+            // is subscribed only at the end, after CreateSourceData has built it.
             this.quote_datagrid.ClearDisplayStockAndUnsub();
             List<BlockMber> blockList = selectItem.Tag as List<BlockMber>;
             // Block tabs take members straight from marketStockList, keyed by the part of the
@@ -821,7 +821,7 @@ namespace H5SDK.QuotaModule.View
             }
 
             UcfContext.LogInfo("DelistDataGrid主行情版块商品个数：" + quote_datagrid.ViewModel.StockSourceBefSort.Count + "个商品");
-            quote_datagrid.ViewModel.CreatSourceData();
+            quote_datagrid.ViewModel.CreateSourceData();
 
             // With no rows there is no selection to drive the quote stock, so ChangeQuoteStock is
             // called directly.

@@ -698,7 +698,7 @@ namespace H5SDK.QuotaModule.View
                 quote_datagrid.ViewModel.StockSourceBefSort = ViewModel.SelectStockCodeList(strContent, _parentTabKey);
             }
 
-            quote_datagrid.ViewModel.CreatSourceData();
+            quote_datagrid.ViewModel.CreateSourceData();
             
             // An empty list still calls ChangeQuoteStock so the selected stock is refreshed when
             // nothing is shown.

@@ -758,7 +758,7 @@ namespace H5SDK.QuotaModule.View
                 quote_datagrid.ViewModel.StockSourceBefSort = ViewModel.SelectStockCodeList(header, codeType);
             }
             UcfContext.LogInfo("主行情版块商品个数：" + quote_datagrid.ViewModel.StockSourceBefSort.Count + "个商品");
-            quote_datagrid.ViewModel.CreatSourceData();//根据需求的主板块类型，生成源数据
+            quote_datagrid.ViewModel.CreateSourceData();//根据需求的主板块类型，生成源数据
 
             if (quote_datagrid.ViewModel.StockDataSource.Count == 0)//没数据
             {

@@ -368,9 +368,9 @@ namespace H5SDK.QuotaModule.View
 
             this.sell_delistdatagrid.ViewModel.StockSourceBefSort = this.ViewModel.SelectSellStockCodeList("ALL", string.Empty, strAreaCode, strProjectType, strCCERStartDate, strCCEREndDate);
             this.sell_delistdatagrid.optionalName = string.Empty;
-            // CreatSourceData runs only after both StockSourceBefSort lists are assigned.
-            this.buy_delistdatagrid.ViewModel.CreatSourceData();
-            this.sell_delistdatagrid.ViewModel.CreatSourceData();
+            // CreateSourceData runs only after both StockSourceBefSort lists are assigned.
+            this.buy_delistdatagrid.ViewModel.CreateSourceData();
+            this.sell_delistdatagrid.ViewModel.CreateSourceData();
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             set;
         }
         /// <summary>
-        /// This is the lookup for pushed quotes and sets the row order whenever CreatSourceData
+        /// This is the lookup for pushed quotes and sets the row order whenever CreateSourceData
         /// rebuilds the list.
         /// </summary>
         public List<CCERStock> StockSourceBefSort
@@ -122,7 +122,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             try
             {
-                // Pushes are ignored while CreatSourceData rebuilds the list, because it rewrites
+                // Pushes are ignored while CreateSourceData rebuilds the list, because it rewrites
                 // rows in place at the same time.
                 if (spotdata == null || spotdata.HqTypeCode == null || isSortingNow) return;
                 if (!SnapShotCaches.Instance.m_snapshotList.ContainsKey(spotdata.HqTypeCode)) return;
@@ -199,7 +199,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 UcfContext.LogError(ex.ToString());
             }
         }
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             // Stays set until just before subscribing on both exit paths, so no push interleaves
             // with the rebuild.
@@ -370,7 +370,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // thread.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
         /// <summary>

@@ -246,7 +246,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 刷新
         /// </summary>
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
 
             // This flag blocks push handling and push reordering until the rows are rebuilt. Every
@@ -506,7 +506,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             this.CurSortDirection = null;
             this.PropertyInfo = null;
             // The refresh is posted to the UI thread because it changes the bound collection.
-            Application.Current.Dispatcher.BeginInvoke(new Action(this.CreatSourceData));
+            Application.Current.Dispatcher.BeginInvoke(new Action(this.CreateSourceData));
         }
 
         /// <summary>

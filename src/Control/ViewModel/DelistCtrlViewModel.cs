@@ -201,7 +201,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// reused, and rows are only added or removed at the tail. The selection is then restored
         /// by ProdCode, falling back to the first row.
         /// </summary>
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             isSortingNow = true;
             if (StockDataSource == null)
@@ -520,7 +520,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             PropertyInfo = null;
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
 

@@ -180,7 +180,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 if (!SnapShotCaches.Instance.m_snapshotList.ContainsKey(spotdata.HqTypeCode))
                     return;
 
-                // Rows are matched by ProdCode instead of by reference, because CreatSourceData
+                // Rows are matched by ProdCode instead of by reference, because CreateSourceData
                 // and SetDataGridSort reuse row objects and rewrite their codes.
                 stock =
                     StockDataSource.FirstOrDefault(q => q.ProdCode == spotdata.ProdCode);
@@ -309,7 +309,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 根据主数据源生成显示数据源
         /// </summary>
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             // isSortingNow is held for the whole rebuild so push callbacks skip rows while their
             // codes are rewritten. Every return path below clears it again.
@@ -594,7 +594,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // UI thread.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
 

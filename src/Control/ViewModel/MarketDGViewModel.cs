@@ -224,7 +224,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             }
         }
 
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             // While this flag is set, push callbacks return early, so quotes cannot move rows
             // during the rebuild. Every exit path below clears it.
@@ -484,7 +484,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // order of StockSourceBefSort.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                this.CreatSourceData();
+                this.CreateSourceData();
             }));
         }
 

@@ -224,7 +224,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             }
         }
 
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             // Pushes are ignored while this flag is set, so the rows cannot be changed by a
             // callback during the in-place rebuild. It is cleared on both exit paths, just before
@@ -407,7 +407,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // source-list order.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
 
