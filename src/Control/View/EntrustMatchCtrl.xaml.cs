@@ -58,7 +58,7 @@ namespace H5SDK.QuotaModule.Control.View
 
 		public void SetBrowshStatus(bool browshStatus)
 		{
-			ViewModel.IsBrowshMarket = browshStatus;
+			ViewModel.IsBrowseMarket = browshStatus;
 		}
 
 		public void RegeditDataGridEvent()

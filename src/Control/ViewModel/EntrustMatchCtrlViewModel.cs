@@ -24,7 +24,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         #endregion
 
         #region 私有成员变量
-        private bool isBrowshMarket;
+        private bool isBrowseMarket;
         private List<EntrustInfoModel> entrustDataSource;
         private string title = BUYHEADER;
         private DispatcherTimer refreshTimer;
@@ -48,16 +48,16 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 浏览市场模式（用于控制摘单按钮的可用性）
         /// </summary>
-        public bool IsBrowshMarket
+        public bool IsBrowseMarket
         {
-            get { return isBrowshMarket; }
+            get { return isBrowseMarket; }
             set
             {
                 // Changing this raises no change notification. The new value is only read on the
                 // next data callback.
-                if (value != isBrowshMarket)
+                if (value != isBrowseMarket)
                 {
-                    this.isBrowshMarket = value;
+                    this.isBrowseMarket = value;
                 }
             }
         }
@@ -346,7 +346,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         // takeable, so nothing is changed here. Browse mode skips the marking, and
                         // it also skips the UpdatePaginationInfo call below. The EntrustDataSource
                         // setter has already paged the list either way.
-                        if (!CanCrossDelist && !isBrowshMarket)
+                        if (!CanCrossDelist && !isBrowseMarket)
                         {
                             // 获取第一个元素的价格
                             var firstItemPrice = EntrustDataSource[0].EntrustPrice;
@@ -374,10 +374,10 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// </summary>
         private ObservableCollection<EntrustInfoModel> DealDt(DataTable dt)
         {
-            ObservableCollection<EntrustInfoModel> famousQuestionsDataResult = new ObservableCollection<EntrustInfoModel>();
+            ObservableCollection<EntrustInfoModel> entrustList = new ObservableCollection<EntrustInfoModel>();
             if (dt == null || dt.Rows.Count == 0)
             {
-                return famousQuestionsDataResult;
+                return entrustList;
             }
 
             int n = 0;
@@ -417,7 +417,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         model.IsCanCrossDelist = false;
                     }
 
-                    famousQuestionsDataResult.Add(model);
+                    entrustList.Add(model);
                 }
                 catch (Exception ex)
                 {
@@ -426,7 +426,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 }
             }
 
-            return famousQuestionsDataResult;
+            return entrustList;
         }
         #endregion
 
@@ -478,12 +478,11 @@ namespace H5SDK.QuotaModule.Control.ViewModel
 
             // 计算分页数据
             int skip = (CurrentPageIndex - 1) * PageSize;
-            // Despite its name, take is the exclusive end index, not a count.
-            int take = Math.Min(skip + PageSize, EntrustDataSource.Count);
+            int end = Math.Min(skip + PageSize, EntrustDataSource.Count);
 
             // 生成新的分页数据
             var newPagedData = new ObservableCollection<EntrustInfoModel>();
-            for (int i = skip; i < take; i++)
+            for (int i = skip; i < end; i++)
             {
                 newPagedData.Add(EntrustDataSource[i]);
             }
