@@ -113,14 +113,14 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     // without values. An unknown market or a failed fetch is logged.
                     H5ServiceCaller.AddSpotSubOne(nMarket, stockCode, SubScribeStockCallBack);
                     stock.IsSubScribe = true;
-                    var dmtQuoteStaticCaches = H5ServiceCaller.GetSpotQuoteOne(stockCode, nMarket);
-                    if (dmtQuoteStaticCaches == null)
+                    var snapshot = H5ServiceCaller.GetSpotQuoteOne(stockCode, nMarket);
+                    if (snapshot == null)
                     {
                         return;
                     }
                     else
                     {
-                        SnapShotCaches.Instance.copy(stock, dmtQuoteStaticCaches);
+                        SnapShotCaches.Instance.copy(stock, snapshot);
                     }
                 }
                 catch (Exception ex)
@@ -240,18 +240,16 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             List<SpotSecu> stockList = new List<SpotSecu>();
             for (int i = 0; i < StockSourceBefSort.Count; i++)
             {
-                string stockCode = StockSourceBefSort[i].ProdCode;
                 string market = StockSourceBefSort[i].HqTypeCode.Split('.').First();
                 int nMarket = H5CommonData.MicMarketNoDic[market];
                 stockList.Add(new SpotSecu(StockSourceBefSort[i].ProdCode, nMarket));
             }
-            List<SpotData> quoteDataList = new List<SpotData>();
-            quoteDataList = H5ServiceCaller.GetSpotQuoteList(stockList);
+            List<SpotData> quoteDataList = H5ServiceCaller.GetSpotQuoteList(stockList);
 
-            int Dividedcount = quoteDataList.Count;
+            int quoteCount = quoteDataList.Count;
             int stockDataSourceCount = StockDataSource.Count;
             int displayIndex = 0;
-            for (int i = 0; i < Dividedcount; i++)
+            for (int i = 0; i < quoteCount; i++)
             {
                 if (quoteDataList[i].sellsize > 0)
                 {
@@ -290,7 +288,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         }
                         else
                         {
-                            CCERStock quoteData = new CCERStock()
+                            CCERStock newStock = new CCERStock()
                             {
                                 Order = displayIndex + 1,
                                 ProdName = stockSource.ProdName,
@@ -307,8 +305,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                                 UpPrice4List = stockSource.UpPrice4List,
                                 ZixunContent = stockSource.ZixunContent
                             };
-                            SnapShotCaches.Instance.copy(quoteData, quoteDataList[i]);
-                            StockDataSource.Add(quoteData);
+                            SnapShotCaches.Instance.copy(newStock, quoteDataList[i]);
+                            StockDataSource.Add(newStock);
                         }
                     }
                     displayIndex++;
@@ -385,16 +383,16 @@ namespace H5SDK.QuotaModule.Control.ViewModel
 
         public Dictionary<string, string> GetQuotationCols(List<ConfigCol> columns)
         {
-            Dictionary<string, string> visableColumns = new Dictionary<string, string>();
+            Dictionary<string, string> visibleColumns = new Dictionary<string, string>();
             foreach (var item in columns)
             {
                 if (item.Vis)
                 {
                     // Add throws when two visible columns share a Name.
-                    visableColumns.Add(item.Name, item.Header);
+                    visibleColumns.Add(item.Name, item.Header);
                 }
             }
-            return visableColumns;
+            return visibleColumns;
         }
 
         public void CancelSort()
