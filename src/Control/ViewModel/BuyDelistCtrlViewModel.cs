@@ -213,14 +213,12 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             var SpotList = new List<SpotSecu>();
             for (int index = 0; index < StockSourceBefSort.Count; ++index)
             {
-                var prodCode = StockSourceBefSort[index].ProdCode;
                 var marketCode = StockSourceBefSort[index].HqTypeCode.Split('.').First();
                 var marketNo = H5CommonData.MicMarketNoDic[marketCode];
                 SpotList.Add(new SpotSecu(StockSourceBefSort[index].ProdCode, marketNo));
             }
-            List<SpotData> quoteDataList = new List<SpotData>();
             // All items are fetched in one batched request.
-            quoteDataList = H5ServiceCaller.GetSpotQuoteList(SpotList);
+            List<SpotData> quoteDataList = H5ServiceCaller.GetSpotQuoteList(SpotList);
             var spotCount = quoteDataList.Count();
             var stockCount = StockDataSource.Count();
             var newCount = 0;
@@ -379,29 +377,25 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// </summary>
         public void ResetStockSourceBefSort(ObservableCollection<CCERStock> tarstocklist, ObservableCollection<CCERStock> stocklist)
         {
-            var tarProList = tarstocklist;
-            var stockProList = stocklist;
-            foreach (var stock in stockProList)
+            foreach (var stock in stocklist)
             {
-                var tarStock = tarProList.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-                if (tarProList.Contains(tarStock))
+                var tarStock = tarstocklist.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+                if (tarstocklist.Contains(tarStock))
                 {
-                    tarProList.Remove(tarStock);
-                    tarProList.Add(tarStock);
+                    tarstocklist.Remove(tarStock);
+                    tarstocklist.Add(tarStock);
                 }
             }
         }
         public void ResetStockSourceBefSort(List<CCERStock> tarstocklist, ObservableCollection<CCERStock> stocklist)
         {
-            var tarProList = tarstocklist;
-            var stockProList = stocklist;
-            foreach (var stock in stockProList)
+            foreach (var stock in stocklist)
             {
-                var tarStock = tarProList.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-                if (tarProList.Contains(tarStock))
+                var tarStock = tarstocklist.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+                if (tarstocklist.Contains(tarStock))
                 {
-                    tarProList.Remove(tarStock);
-                    tarProList.Add(tarStock);
+                    tarstocklist.Remove(tarStock);
+                    tarstocklist.Add(tarStock);
                 }
             }
         }
