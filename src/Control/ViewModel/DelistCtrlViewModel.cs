@@ -247,9 +247,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     {
                         CCERStock ccerstock = new CCERStock();
                         ccerstock.Order = i + 1;
-                        CCERStock carStock = ccerstock;
-                        ApplyStockFromSource(carStock, StockSourceBefSort[i]);
-                        StockDataSource.Add(carStock);
+                        ApplyStockFromSource(ccerstock, StockSourceBefSort[i]);
+                        StockDataSource.Add(ccerstock);
                     }
                 }
             }
@@ -561,21 +560,21 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             // Removes the product by code from the visible, grid and source lists. Only the grid
             // row is unsubscribed.
-            var tmp = DisplayStocks.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (tmp != null)
+            var displayStock = DisplayStocks.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (displayStock != null)
             {
-                DisplayStocks.Remove(tmp);
+                DisplayStocks.Remove(displayStock);
             }
-            var tmp1 = StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (tmp1 != null)
+            var rowStock = StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (rowStock != null)
             {
-                StockDataSource.Remove(tmp1);
-                UnSubScribeStock(tmp1);
+                StockDataSource.Remove(rowStock);
+                UnSubScribeStock(rowStock);
             }
-            var tmp2 = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (tmp2 != null)
+            var sourceStock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (sourceStock != null)
             {
-                StockSourceBefSort.Remove(tmp2);
+                StockSourceBefSort.Remove(sourceStock);
             }
         }
 
