@@ -114,7 +114,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             // This uses the same market-key mapping and callback as SubScribeStock, so the
             // subscription being cancelled matches the one that was added.
-            string key = Enumerable.First<string>(stock.HqTypeCode.Split('.'));
+            string key = stock.HqTypeCode.Split('.').First();
             H5ServiceCaller.CancelSpotSubOne(H5CommonData.MicMarketNoDic[key], stock.ProdCode, SubScribeStockCallBack);
             stock.IsSubScribe = false;
         }
@@ -133,7 +133,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         string code = stock.ProdCode;
                         // The market key is the text before the first '.' in HqTypeCode. An unknown
                         // key or a failed fetch is logged, and the stock stays unsubscribed.
-                        string marketKey = Enumerable.First<string>(stock.HqTypeCode.Split('.'));
+                        string marketKey = stock.HqTypeCode.Split('.').First();
                         int marketNo = H5CommonData.MicMarketNoDic[marketKey];
                         SpotData spotData = H5ServiceCaller.GetSpotQuoteOne(code, marketNo);
                         // Without a snapshot the stock is neither filled nor push-subscribed and stays
@@ -161,7 +161,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             try
             {
-                CCERStock csc = null;
+                CCERStock stock = null;
                 // Pushes arriving during a rebuild or a server sort are dropped, not queued.
                 if (spotdata == null || spotdata.HqTypeCode == null || this.isSortingNow )
                 {
@@ -172,19 +172,19 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     return;
                 }
 
-                csc = this.StockDataSource.FirstOrDefault(q => q.ProdCode == spotdata.ProdCode);
-                if (csc == null)
+                stock = this.StockDataSource.FirstOrDefault(q => q.ProdCode == spotdata.ProdCode);
+                if (stock == null)
                 {
                     return;
                 }
 
-                if (!csc.IsSubScribe)
+                if (!stock.IsSubScribe)
                 {
                     return;
                 }
 
                 bool isValueChanged = false;
-                if (csc != null && csc.ProdCode == spotdata.ProdCode)
+                if (stock != null && stock.ProdCode == spotdata.ProdCode)
                 {
                     // Both values start at decimal.MinValue, so with no sort property they stay
                     // equal and a push never triggers a re-sort.
@@ -194,15 +194,15 @@ namespace H5SDK.QuotaModule.Control.ViewModel
 
                     if (this.PropertyInfo != null)
                     {
-                        curValue = Convert.ToDecimal(PropertyInfo.GetValue(csc, null));
+                        curValue = Convert.ToDecimal(PropertyInfo.GetValue(stock, null));
                     }
 
                     // The sort value is read before and after this copy so that only a push that
                     // changes the sorted column moves the row.
-                    SnapShotCaches.Instance.copy(csc, spotdata);
+                    SnapShotCaches.Instance.copy(stock, spotdata);
                     if (this.PropertyInfo != null)
                     {
-                        newValue = Convert.ToDecimal(PropertyInfo.GetValue(csc, null));
+                        newValue = Convert.ToDecimal(PropertyInfo.GetValue(stock, null));
                     }
 
                     if (curValue != newValue)
@@ -213,9 +213,9 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 }
                 // A push re-sort needs all of these: the row is in view, no sort or scroll is
                 // under way, the sorted value changed, and PushSort is on.
-                if ((this.DisplayStocks.Contains(csc) && !this.isSortingNow && !this.isScrollChanged && isValueChanged) && CBGEXConfig.PushSort)
+                if ((this.DisplayStocks.Contains(stock) && !this.isSortingNow && !this.isScrollChanged && isValueChanged) && CBGEXConfig.PushSort)
                 {
-                    this.SortDataGridByPush(csc);
+                    this.SortDataGridByPush(stock);
                 }
             }
             catch (Exception e)
@@ -237,15 +237,15 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // The selected item is one of the rows rewritten below, so its code is kept first.
             string selectCode = this.DataGridSelectItem != null ? this.DataGridSelectItem.ProdCode : null;
             int sourceCount = this.StockSourceBefSort.Count;
-            int btStockCount = this.StockDataSource.Count;
+            int rowCount = this.StockDataSource.Count;
 
-            if (sourceCount <= btStockCount)
+            if (sourceCount <= rowCount)
             {
                 // This snapshot lets surplus rows be removed by reference while indexes shift.
                 // With 5 rows and 3 sources, rows 0 to 2 are refreshed in place and the old rows 3
                 // and 4 are removed.
                 var tempSource = new ObservableCollection<CCERStock>(this.StockDataSource);
-                for (int i = 0; i < btStockCount; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
                     if (i < sourceCount)
                     {
@@ -264,7 +264,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             {
                 for (int i = 0; i < sourceCount; i++)
                 {
-                    if (i < btStockCount)
+                    if (i < rowCount)
                     {
                         this.StockDataSource[i].Order = i + 1;
                         this.ApplyStockFromSource(this.StockDataSource[i], this.StockSourceBefSort[i]);
@@ -275,19 +275,19 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                         ApplyStockFromSource(stockTemp, this.StockSourceBefSort[i]);
 
                         //项目类型、地市，从查询结果补充字段
-                        var stockQuate = GlobalData.T2StockInfoList.Where(q => q.ProdCode == stockTemp.ProdCode).FirstOrDefault();
-                        if (stockQuate != null)
+                        var stockInfo = GlobalData.T2StockInfoList.Where(q => q.ProdCode == stockTemp.ProdCode).FirstOrDefault();
+                        if (stockInfo != null)
                         {
-                            stockTemp.AreaCode = stockQuate.AreaCode;
-                            stockTemp.ProjectType = stockQuate.ProjectType;
-                            stockTemp.AreaName = stockQuate.AreaName;
-                            stockTemp.ProjectTypeName = stockQuate.ProjectTypeName;
-                            stockTemp.StartDate = stockQuate.StartDate;
-                            stockTemp.EndDate = stockQuate.EndDate;
-                            stockTemp.IssuedYear = stockQuate.IssuedYear;
-                            stockTemp.DownPrice4List = stockQuate.DownPrice4List;
-                            stockTemp.UpPrice4List = stockQuate.UpPrice4List;
-                            stockTemp.ZixunContent = stockQuate.ZixunContent;
+                            stockTemp.AreaCode = stockInfo.AreaCode;
+                            stockTemp.ProjectType = stockInfo.ProjectType;
+                            stockTemp.AreaName = stockInfo.AreaName;
+                            stockTemp.ProjectTypeName = stockInfo.ProjectTypeName;
+                            stockTemp.StartDate = stockInfo.StartDate;
+                            stockTemp.EndDate = stockInfo.EndDate;
+                            stockTemp.IssuedYear = stockInfo.IssuedYear;
+                            stockTemp.DownPrice4List = stockInfo.DownPrice4List;
+                            stockTemp.UpPrice4List = stockInfo.UpPrice4List;
+                            stockTemp.ZixunContent = stockInfo.ZixunContent;
                         }
                         this.StockDataSource.Add(stockTemp);
                     }
@@ -542,16 +542,16 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             {
                 this.DisplayStocks.Remove(displayStock);
             }
-            var newStock = this.StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (newStock != null)
+            var rowStock = this.StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (rowStock != null)
             {
-                this.StockDataSource.Remove(newStock);
-                UnSubScribeStock(newStock);
+                this.StockDataSource.Remove(rowStock);
+                UnSubScribeStock(rowStock);
             }
-            var defStock = this.StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (defStock!=null)
+            var sourceStock = this.StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (sourceStock!=null)
             {
-                this.StockSourceBefSort.Remove(defStock);
+                this.StockSourceBefSort.Remove(sourceStock);
             }
         }
 
@@ -603,20 +603,20 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     return;
                 }
 
-                List<CCERStock> sourceStocks = new List<CCERStock>();
+                List<CCERStock> sortedStocks = new List<CCERStock>();
                 if (this.CurSortDirection == ListSortDirection.Ascending)
                 {
                     // The keys are compared with the default comparer, so the sort property must
                     // return a comparable type. OrderBy is stable, so tied rows keep their current
                     // relative order.
-                    sourceStocks = stocklist.OrderBy(a => this.PropertyInfo.GetValue(a, null)).ToList();
+                    sortedStocks = stocklist.OrderBy(a => this.PropertyInfo.GetValue(a, null)).ToList();
                 }
                 else if (this.CurSortDirection == ListSortDirection.Descending)
                 {
-                    sourceStocks = stocklist.OrderByDescending(a => this.PropertyInfo.GetValue(a, null)).ToList();
+                    sortedStocks = stocklist.OrderByDescending(a => this.PropertyInfo.GetValue(a, null)).ToList();
                 }
-                int sourceIndex = sourceStocks.IndexOf(tarStock);
-                if (sourceIndex == -1)
+                int sortedIndex = sortedStocks.IndexOf(tarStock);
+                if (sortedIndex == -1)
                 {
                     return;
                 }
@@ -624,7 +624,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 // The destination is the row that already sits at the target's sorted rank among
                 // subscribed rows. If subscribed rows are at grid indexes 3, 4 and 5 and the
                 // target ranks first, it moves to index 3, so unsubscribed rows keep their places.
-                int curIndex = this.StockDataSource.IndexOf(stocklist.ElementAt(sourceIndex));
+                int curIndex = this.StockDataSource.IndexOf(stocklist.ElementAt(sortedIndex));
                 if (curIndex == -1)
                 {
                     return;
