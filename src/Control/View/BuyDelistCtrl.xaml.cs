@@ -293,7 +293,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (sortColumn != null)
             {
                 sortColumn.SortDirection = null;
-                this.ViewModel.CencelSort();
+                this.ViewModel.CancelSort();
             }
         }
 

@@ -346,7 +346,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (sortColumn != null)
             {
                 sortColumn.SortDirection = null;
-                ViewModel.CencelSort();
+                ViewModel.CancelSort();
             }
         }
         #region ==========【数据处理方法】==========

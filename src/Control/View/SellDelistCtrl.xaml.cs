@@ -250,7 +250,7 @@ namespace H5SDK.QuotaModule.Control.View
             if (sortColumn != null)
             {
                 sortColumn.SortDirection = null;
-                ViewModel.CencelSort();
+                ViewModel.CancelSort();
             }
         }
 

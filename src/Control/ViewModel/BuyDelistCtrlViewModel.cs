@@ -51,7 +51,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             set;
         }
         /// <summary>
-        /// This is the lookup for pushed quotes and sets the row order whenever CreatSourceData
+        /// This is the lookup for pushed quotes and sets the row order whenever CreateSourceData
         /// rebuilds the list.
         /// </summary>
         public List<CCERStock> StockSourceBefSort
@@ -122,7 +122,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             try
             {
-                // Pushes are ignored while CreatSourceData rebuilds the list, because it rewrites
+                // Pushes are ignored while CreateSourceData rebuilds the list, because it rewrites
                 // rows in place at the same time.
                 if (spotdata == null || spotdata.HqTypeCode == null || isSortingNow) return;
                 if (!SnapShotCaches.Instance.m_snapshotList.ContainsKey(spotdata.HqTypeCode)) return;
@@ -199,7 +199,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 UcfContext.LogError(ex.ToString());
             }
         }
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             // Stays set until just before subscribing on both exit paths, so no push interleaves
             // with the rebuild.
@@ -213,14 +213,12 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             var SpotList = new List<SpotSecu>();
             for (int index = 0; index < StockSourceBefSort.Count; ++index)
             {
-                var prodCode = StockSourceBefSort[index].ProdCode;
                 var marketCode = StockSourceBefSort[index].HqTypeCode.Split('.').First();
                 var marketNo = H5CommonData.MicMarketNoDic[marketCode];
                 SpotList.Add(new SpotSecu(StockSourceBefSort[index].ProdCode, marketNo));
             }
-            List<SpotData> quoteDataList = new List<SpotData>();
             // All items are fetched in one batched request.
-            quoteDataList = H5ServiceCaller.GetSpotQuoteList(SpotList);
+            List<SpotData> quoteDataList = H5ServiceCaller.GetSpotQuoteList(SpotList);
             var spotCount = quoteDataList.Count();
             var stockCount = StockDataSource.Count();
             var newCount = 0;
@@ -360,7 +358,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             }
             return dic;
         }
-        public void CencelSort()
+        public void CancelSort()
         {
             SortFieldName = string.Empty;
             CurSortDirection = null;
@@ -370,7 +368,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // thread.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
         /// <summary>
@@ -379,29 +377,25 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// </summary>
         public void ResetStockSourceBefSort(ObservableCollection<CCERStock> tarstocklist, ObservableCollection<CCERStock> stocklist)
         {
-            var tarProList = tarstocklist;
-            var stockProList = stocklist;
-            foreach (var stock in stockProList)
+            foreach (var stock in stocklist)
             {
-                var tarStock = tarProList.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-                if (tarProList.Contains(tarStock))
+                var tarStock = tarstocklist.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+                if (tarstocklist.Contains(tarStock))
                 {
-                    tarProList.Remove(tarStock);
-                    tarProList.Add(tarStock);
+                    tarstocklist.Remove(tarStock);
+                    tarstocklist.Add(tarStock);
                 }
             }
         }
         public void ResetStockSourceBefSort(List<CCERStock> tarstocklist, ObservableCollection<CCERStock> stocklist)
         {
-            var tarProList = tarstocklist;
-            var stockProList = stocklist;
-            foreach (var stock in stockProList)
+            foreach (var stock in stocklist)
             {
-                var tarStock = tarProList.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-                if (tarProList.Contains(tarStock))
+                var tarStock = tarstocklist.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+                if (tarstocklist.Contains(tarStock))
                 {
-                    tarProList.Remove(tarStock);
-                    tarProList.Add(tarStock);
+                    tarstocklist.Remove(tarStock);
+                    tarstocklist.Add(tarStock);
                 }
             }
         }

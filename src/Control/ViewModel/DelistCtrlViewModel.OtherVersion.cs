@@ -246,7 +246,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 刷新
         /// </summary>
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
 
             // This flag blocks push handling and push reordering until the rows are rebuilt. Every
@@ -500,13 +500,13 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             return cols;
         }
 
-        public void CencelSort()
+        public void CancelSort()
         {
             this.SortFieldName = string.Empty;
             this.CurSortDirection = null;
             this.PropertyInfo = null;
             // The refresh is posted to the UI thread because it changes the bound collection.
-            Application.Current.Dispatcher.BeginInvoke(new Action(this.CreatSourceData));
+            Application.Current.Dispatcher.BeginInvoke(new Action(this.CreateSourceData));
         }
 
         /// <summary>
@@ -599,7 +599,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         private void SortingItems(Stock s)
         {
             // Moves are made only while a sort field and a direction are both set. After
-            // CencelSort, pushes update values but never reorder rows.
+            // CancelSort, pushes update values but never reorder rows.
             if (!string.IsNullOrEmpty(SortFieldName) && CurSortDirection != null)
             {
                 List<Stock> newStocks = null;

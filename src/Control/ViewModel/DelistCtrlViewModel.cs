@@ -201,7 +201,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// reused, and rows are only added or removed at the tail. The selection is then restored
         /// by ProdCode, falling back to the first row.
         /// </summary>
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             isSortingNow = true;
             if (StockDataSource == null)
@@ -247,9 +247,8 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                     {
                         CCERStock ccerstock = new CCERStock();
                         ccerstock.Order = i + 1;
-                        CCERStock carStock = ccerstock;
-                        ApplyStockFromSource(carStock, StockSourceBefSort[i]);
-                        StockDataSource.Add(carStock);
+                        ApplyStockFromSource(ccerstock, StockSourceBefSort[i]);
+                        StockDataSource.Add(ccerstock);
                     }
                 }
             }
@@ -511,7 +510,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 取消排序
         /// </summary>
-        public void CencelSort()
+        public void CancelSort()
         {
             // Sort state is cleared first, so pushes stop reordering, and then rows are rebuilt in
             // source order.
@@ -520,7 +519,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             PropertyInfo = null;
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
 
@@ -561,21 +560,21 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         {
             // Removes the product by code from the visible, grid and source lists. Only the grid
             // row is unsubscribed.
-            var tmp = DisplayStocks.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (tmp != null)
+            var displayStock = DisplayStocks.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (displayStock != null)
             {
-                DisplayStocks.Remove(tmp);
+                DisplayStocks.Remove(displayStock);
             }
-            var tmp1 = StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (tmp1 != null)
+            var rowStock = StockDataSource.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (rowStock != null)
             {
-                StockDataSource.Remove(tmp1);
-                UnSubScribeStock(tmp1);
+                StockDataSource.Remove(rowStock);
+                UnSubScribeStock(rowStock);
             }
-            var tmp2 = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
-            if (tmp2 != null)
+            var sourceStock = StockSourceBefSort.FirstOrDefault(q => q.ProdCode == stock.ProdCode);
+            if (sourceStock != null)
             {
-                StockSourceBefSort.Remove(tmp2);
+                StockSourceBefSort.Remove(sourceStock);
             }
         }
 

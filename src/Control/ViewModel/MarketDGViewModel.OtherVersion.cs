@@ -180,7 +180,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
                 if (!SnapShotCaches.Instance.m_snapshotList.ContainsKey(spotdata.HqTypeCode))
                     return;
 
-                // Rows are matched by ProdCode instead of by reference, because CreatSourceData
+                // Rows are matched by ProdCode instead of by reference, because CreateSourceData
                 // and SetDataGridSort reuse row objects and rewrite their codes.
                 stock =
                     StockDataSource.FirstOrDefault(q => q.ProdCode == spotdata.ProdCode);
@@ -241,7 +241,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// </summary>
         private void PushSortStock(Stock stock)
         {
-            // Pushed moves only happen while a server sort is active; CencelSort clears these
+            // Pushed moves only happen while a server sort is active; CancelSort clears these
             // fields so pushes leave rows in place.
             if (string.IsNullOrEmpty(SortFieldName) ||
                 CurSortDirection == null) return;
@@ -309,7 +309,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 根据主数据源生成显示数据源
         /// </summary>
-        public void CreatSourceData()
+        public void CreateSourceData()
         {
             // isSortingNow is held for the whole rebuild so push callbacks skip rows while their
             // codes are rewritten. Every return path below clears it again.
@@ -585,7 +585,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
         /// <summary>
         /// 去除排序
         /// </summary>
-        public void CencelSort()
+        public void CancelSort()
         {
             SortFieldName = string.Empty;
             CurSortDirection = null;
@@ -594,7 +594,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // UI thread.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CreatSourceData();
+                CreateSourceData();
             }));
         }
 
