@@ -313,7 +313,7 @@ namespace H5SDK.QuotaModule.Base
         /// </summary>
         /// <param name="DGTC_TextColumn"></param>
         /// <param name="headerKey"></param>
-        public void SetDatagridColumnColur(ref DataGridTextColumn DGTC_TextColumn, string headerKey)
+        public void SetDatagridColumnColor(ref DataGridTextColumn DGTC_TextColumn, string headerKey)
         {           
             switch (headerKey)
             {

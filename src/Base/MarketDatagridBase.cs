@@ -29,8 +29,8 @@ namespace H5SDK.QuotaModule.Base
             // The foreground uses a dynamic resource, so a change to "Order_Cell_FontColor" at run
             // time reaches existing Order cells without rebuilding the column.
             orderStyle = new Style();
-            Setter orderBackGroundSter = new Setter(DataGridTextColumn.ForegroundProperty, new DynamicResourceExtension("Order_Cell_FontColor"));
-            orderStyle.Setters.Add(orderBackGroundSter);
+            Setter orderForegroundSetter = new Setter(DataGridTextColumn.ForegroundProperty, new DynamicResourceExtension("Order_Cell_FontColor"));
+            orderStyle.Setters.Add(orderForegroundSetter);
         }
 
         #region 列管理  
@@ -150,18 +150,18 @@ namespace H5SDK.QuotaModule.Base
                         break;
                     case "PxChange":
                         #region
-                        var DGTC_PridceChange = new DataGridTemplateColumn();
-                        DGTC_PridceChange.Width = colWidth;
-                        DGTC_PridceChange.MinWidth = 40;
-                        DGTC_PridceChange.MaxWidth = 140;
-                        DGTC_PridceChange.Header = col.Header;
-                        DGTC_PridceChange.CanUserSort = true;
-                        DGTC_PridceChange.SortMemberPath = col.Name;
-                        DGTC_PridceChange.HeaderStyle = this.FindResource(col.Name + "_Column_Header") as Style;
-                        DGTC_PridceChange.CellTemplate = this.FindResource("Cell_" + col.Name) as DataTemplate;
-                        DGTC_PridceChange.CellStyle = Application.Current.FindResource("stretchCell") as Style;
+                        var DGTC_PxChange = new DataGridTemplateColumn();
+                        DGTC_PxChange.Width = colWidth;
+                        DGTC_PxChange.MinWidth = 40;
+                        DGTC_PxChange.MaxWidth = 140;
+                        DGTC_PxChange.Header = col.Header;
+                        DGTC_PxChange.CanUserSort = true;
+                        DGTC_PxChange.SortMemberPath = col.Name;
+                        DGTC_PxChange.HeaderStyle = this.FindResource(col.Name + "_Column_Header") as Style;
+                        DGTC_PxChange.CellTemplate = this.FindResource("Cell_" + col.Name) as DataTemplate;
+                        DGTC_PxChange.CellStyle = Application.Current.FindResource("stretchCell") as Style;
                         #endregion
-                        dic.Add(col.Name, DGTC_PridceChange);
+                        dic.Add(col.Name, DGTC_PxChange);
                         break;
                     case "EntrustRate":
                         #region
@@ -483,7 +483,7 @@ namespace H5SDK.QuotaModule.Base
         /// <summary>
         /// 列头颜色改变，行情列表刷新时调用
         /// </summary>
-        public void SetDatagridColumnColur(ref DataGridTextColumn DGTC_TextColumn,string headerKey) 
+        public void SetDatagridColumnColor(ref DataGridTextColumn DGTC_TextColumn,string headerKey) 
         {
 
             
@@ -664,7 +664,7 @@ namespace H5SDK.QuotaModule.Base
             // Grid.Columns keeps insertion order, but the user can drag columns to new places.
             // Walking by DisplayIndex follows the order seen on screen, so the pixel sums match
             // what is shown.
-            sortTT(columns);
+            SortByDisplayIndex(columns);
             foreach (DataGridColumn col in columns)
             {
                 // Fixed columns are found by SortMemberPath, not by header or index. This relies
@@ -751,7 +751,7 @@ namespace H5SDK.QuotaModule.Base
         /// 列优先级排序
         /// </summary>
         /// <param name="columns"></param>
-        private void sortTT(List<DataGridColumn> columns)
+        private void SortByDisplayIndex(List<DataGridColumn> columns)
         {
             // Sorts the caller's list in place by DisplayIndex, swapping when a later column comes
             // first. The work is quadratic, which suits the small number of columns.
