@@ -501,7 +501,7 @@ namespace H5SDK.QuotaModule.View
         /// <summary>
         /// 初始化水平方向滚动条
         /// </summary>
-        private void InitalOutHorizontalScroll()
+        private void InitialOutHorizontalScroll()
         {
             // Hides the grid's own horizontal bar and drives the external QuoteScroll. Maximum
             // follows ScrollableWidth and Value follows HorizontalOffset, both one-way. Runs from
@@ -601,11 +601,11 @@ namespace H5SDK.QuotaModule.View
             this.Dispatcher.BeginInvoke(new Action(() => { quote_datagrid.GetDisplayColumns(ViewModel.selectItemFlag); }));
         }
 
-        private void DoButtonClick(RepeatButton tagetBt)
+        private void DoButtonClick(RepeatButton targetBt)
         {
             // Invokes the button through its automation peer, which raises Click as a real press
             // would.
-            var peer = new RepeatButtonAutomationPeer(tagetBt);
+            var peer = new RepeatButtonAutomationPeer(targetBt);
             var invokeProv =
                 peer.GetPattern(PatternInterface.Invoke)
                 as System.Windows.Automation.Provider.IInvokeProvider;
@@ -1084,7 +1084,7 @@ namespace H5SDK.QuotaModule.View
 
         private ObservableCollection<CodeName> GetProjectTypeCallback(DataTable dataTable)
         {
-            var areaNameList = new ObservableCollection<CodeName>();
+            var projectTypeList = new ObservableCollection<CodeName>();
             if (dataTable != null && dataTable.Rows.Count > 0)
             {
                 foreach (DataRow row in dataTable.Rows)
@@ -1092,11 +1092,11 @@ namespace H5SDK.QuotaModule.View
                     string code = row["projectCode"].ToString();
                     string name = row["projectName"].ToString();
 
-                    areaNameList.Add(new CodeName() { Code = code, ShowName = name });
+                    projectTypeList.Add(new CodeName() { Code = code, ShowName = name });
                 }
             }
 
-            return areaNameList;
+            return projectTypeList;
         }
 
         private void DelistQuotation_Loaded(object sender, RoutedEventArgs e)
@@ -1108,7 +1108,7 @@ namespace H5SDK.QuotaModule.View
             // which reloads again.
             this.InitialQuotationData(this.ViewModel.MenuId);
             quote_datagrid.IntialnmContextMenu(XmlGlobal.GB_DelistRightMenuCell, datagridMenuItem_Click);
-            this.InitalOutHorizontalScroll();
+            this.InitialOutHorizontalScroll();
             this.InitialMarketMenu();
 
             this.MarketMenu.MouseLeftButtonUp -= MarketMenu_MouseLeftButtonUp;
@@ -1142,10 +1142,10 @@ namespace H5SDK.QuotaModule.View
             quote_datagrid.GetDisplayColumns(ViewModel.selectItemFlag);
             // FindChild returns the first HeaderPanel found, so only the first tab gets the
             // pressed background.
-            var listBoxItem = TreeHelper.FindChild<StackPanel>(this.MarketMenu, "HeaderPanel");
-            if (listBoxItem != null)
+            var headerPanel = TreeHelper.FindChild<StackPanel>(this.MarketMenu, "HeaderPanel");
+            if (headerPanel != null)
             {
-                listBoxItem.Background = this.FindResource("MarketTabItemPressBackground") as Brush;
+                headerPanel.Background = this.FindResource("MarketTabItemPressBackground") as Brush;
             }
 
             quote_datagrid.ViewModel.SortDataGridSource();
@@ -1296,8 +1296,8 @@ namespace H5SDK.QuotaModule.View
                     // The current position is passed to MoveColumn as a fraction from 0 to 1.
                     // Example: offset 150 of 600 gives 0.25. When ScrollableWidth is 0, the double
                     // division gives NaN instead of throwing.
-                    var index = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
-                    double? offset = quote_datagrid.MoveColumn(index, Key.Right);
+                    var rate = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
+                    double? offset = quote_datagrid.MoveColumn(rate, Key.Right);
                     if (offset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(offset));
@@ -1306,8 +1306,8 @@ namespace H5SDK.QuotaModule.View
                 }
                 else if (value.curKey == Key.Left)
                 {
-                    var index = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
-                    double? offset = quote_datagrid.MoveColumn(index, Key.Left);
+                    var rate = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
+                    double? offset = quote_datagrid.MoveColumn(rate, Key.Left);
                     if (offset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(offset));
@@ -1380,12 +1380,12 @@ namespace H5SDK.QuotaModule.View
         {
             MenuItem item = sender as MenuItem;
 
-            var selecteItem = (this.MarketMenu.SelectedItem as ListBoxItem);
+            var selectedItem = (this.MarketMenu.SelectedItem as ListBoxItem);
 
-            selecteItem.Content = item.Header;
-            selecteItem.DataContext = item.DataContext;
+            selectedItem.Content = item.Header;
+            selectedItem.DataContext = item.DataContext;
 
-            foreach (MenuItem menu in selecteItem.ContextMenu.Items)
+            foreach (MenuItem menu in selectedItem.ContextMenu.Items)
             {
                 menu.IsChecked = false;
             }
@@ -1454,19 +1454,19 @@ namespace H5SDK.QuotaModule.View
             this.strAreaCode = new List<string>();
             this.strCCERStartDate = string.Empty;
             this.strCCEREndDate = string.Empty;
-            var CCERProjectList = this.cmbProjectType.CheckedItems;
-            if (CCERProjectList != null)
+            var checkedItems = this.cmbProjectType.CheckedItems;
+            if (checkedItems != null)
             {
-                var CcerProjectList = CCERProjectList.OfType<CodeName>().ToList();
-                CcerProjectList.ForEach(q => { strProjectType.Add(q.Code); });
+                var codeNames = checkedItems.OfType<CodeName>().ToList();
+                codeNames.ForEach(q => { strProjectType.Add(q.Code); });
             }
 
 
-            CCERProjectList = this.cmbArea.CheckedItems;
-            if (CCERProjectList != null)
+            checkedItems = this.cmbArea.CheckedItems;
+            if (checkedItems != null)
             {
-                var CcerProjectList = CCERProjectList.OfType<CodeName>().ToList();
-                CcerProjectList.ForEach(q => { strAreaCode.Add(q.Code); });
+                var codeNames = checkedItems.OfType<CodeName>().ToList();
+                codeNames.ForEach(q => { strAreaCode.Add(q.Code); });
             }
 
             if (this.dpEndDate.Value != null)
@@ -1711,9 +1711,9 @@ namespace H5SDK.QuotaModule.View
 
         private void deleteMenu_Click(object sender, RoutedEventArgs e)
         {
-            var selectItem = ((sender as MenuItem).CommandParameter as Board).BoardName;
+            var boardName = ((sender as MenuItem).CommandParameter as Board).BoardName;
             // The board named by the StrOptional setting can't be deleted.
-            if (selectItem == System.Configuration.ConfigurationManager.AppSettings["StrOptional"])
+            if (boardName == System.Configuration.ConfigurationManager.AppSettings["StrOptional"])
             {
                 return;
             }
@@ -1722,15 +1722,15 @@ namespace H5SDK.QuotaModule.View
             if (HsMessageBox.Show(Application.Current.MainWindow, msg, CBGEXConfig.MsgInfo, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes) == MessageBoxResult.Yes)
             {
                 string outMsg = "";
-                var curBoard = Database.OptionBoardList.Values.Where(q => q.BoardName.Equals(selectItem)).FirstOrDefault();
+                var curBoard = Database.OptionBoardList.Values.Where(q => q.BoardName.Equals(boardName)).FirstOrDefault();
                 // Local maps are changed only after the server removal succeeds, and both maps
                 // lose the board.
                 if (T2Operate.RemoveUserCustomBoard(GlobalData.UserId, curBoard.BoardId, ref outMsg))
                 {
                     Database.OptionBoardList.Remove(curBoard.BoardId);
 
-                    if (Database.OptionStockList.ContainsKey(selectItem))
-                        Database.OptionStockList.Remove(selectItem);
+                    if (Database.OptionStockList.ContainsKey(boardName))
+                        Database.OptionStockList.Remove(boardName);
                     UcfContext.EventAggregator.Publish<List<string>>(new List<string>(Database.OptionStockList.Keys), false, "CustomBoardList");
                 }
                 else

@@ -379,8 +379,8 @@ namespace H5SDK.QuotaModule.View
                     {
                         if (subItem.Tag is Dictionary<string, string>)
                         {
-                            var testTag = subItem.Tag as Dictionary<string, string>;
-                            if (testTag.ContainsKey(marketDataTag))
+                            var subTag = subItem.Tag as Dictionary<string, string>;
+                            if (subTag.ContainsKey(marketDataTag))
                             {
                                 foreach (var subitem in MarketMenu.Items)
                                 {
@@ -449,7 +449,7 @@ namespace H5SDK.QuotaModule.View
         /// <summary>
         /// 初始化横向滚动条，隐藏原有滚动条
         /// </summary>
-        private void InitalOutHorizontalScroll()
+        private void InitialOutHorizontalScroll()
         {
             DataGridScrollView = UICommerHelp.GetChildObject<ScrollViewer>(quote_datagrid, "DG_ScrollViewer");
             if (DataGridScrollView == null)
@@ -517,9 +517,9 @@ namespace H5SDK.QuotaModule.View
             }));
         }
 
-        private void DoButtonClick(RepeatButton tagetBt)
+        private void DoButtonClick(RepeatButton targetBt)
         {
-            var rbAutoPeer = new RepeatButtonAutomationPeer(tagetBt);
+            var rbAutoPeer = new RepeatButtonAutomationPeer(targetBt);
             var provider = rbAutoPeer.GetPattern(PatternInterface.Invoke) as System.Windows.Automation.Provider.IInvokeProvider;
             provider.Invoke();
         }
@@ -564,28 +564,28 @@ namespace H5SDK.QuotaModule.View
         /// <param name="e"></param>
         public void datagridMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem temp = sender as MenuItem;
-            if (temp.Tag.ToString() == "ChartTime")
+            MenuItem menuItem = sender as MenuItem;
+            if (menuItem.Tag.ToString() == "ChartTime")
             {
                 LayoutOperation.CurLayout.CurPanelId = 1;
                 LayoutOperation.CurLayout.CurPluginId = 1003;
             }
-            else if (temp.Tag.ToString() == "KLine")
+            else if (menuItem.Tag.ToString() == "KLine")
             {
                 LayoutOperation.CurLayout.CurPanelId = 2;
                 LayoutOperation.CurLayout.CurPluginId = 1003;
             }
-            else if (temp.Tag.ToString() == "BasicData")
+            else if (menuItem.Tag.ToString() == "BasicData")
             {
                 LayoutOperation.CurLayout.CurPanelId = 3;
                 LayoutOperation.CurLayout.CurPluginId = 1003;
             }
-            else if (temp.Tag.ToString() == "MyOption")
+            else if (menuItem.Tag.ToString() == "MyOption")
             {
                 addToCustomQuotation();
                 XMLOperate.Instance.SaveOptionalStock(Database.OptionStockList);
             }
-            else if (temp.Tag.ToString() == "ExportFile")
+            else if (menuItem.Tag.ToString() == "ExportFile")
             {
                 SaveFileDialog saveDialog = new SaveFileDialog();
                 string content = Convert.ToString((MarketMenu.SelectedItem as ListBoxItem).Content);
@@ -601,19 +601,19 @@ namespace H5SDK.QuotaModule.View
                     ViewModel.SaveToExcel(saveDialog.FileName, fileName, new List<Stock>(quote_datagrid.ViewModel.StockDataSource));
                 }
             }
-            else if (temp.Tag.ToString() == "QuickBuy")
+            else if (menuItem.Tag.ToString() == "QuickBuy")
             {
                 ShowQuickEntrust(EntrustType.Buyin);
             }
-            else if (temp.Tag.ToString() == "QuickSell")
+            else if (menuItem.Tag.ToString() == "QuickSell")
             {
                 ShowQuickEntrust(EntrustType.Sellout);
             }
-            else if (temp.Tag.ToString() == "CellSetting")
+            else if (menuItem.Tag.ToString() == "CellSetting")
             {
                 ShowWinSample();
             }
-            else if (temp.Tag.ToString() == "DeleteOption")
+            else if (menuItem.Tag.ToString() == "DeleteOption")
             {
                 // In a favourite group's tab the product leaves the group shown (and its rows);
                 // elsewhere it leaves the configured group.
@@ -625,7 +625,7 @@ namespace H5SDK.QuotaModule.View
                 addToCustomQuotation();
                 XMLOperate.Instance.SaveOptionalStock(Database.OptionStockList);
             }
-            else if (temp.Tag.ToString() == "QuoteSet")
+            else if (menuItem.Tag.ToString() == "QuoteSet")
             {
                 ShowQuotaSet();
             }
@@ -902,7 +902,7 @@ namespace H5SDK.QuotaModule.View
 
             // This must run after Loaded, because the inner ScrollViewer and scrollbar template
             // parts only exist once templates are applied.
-            InitalOutHorizontalScroll();//实例化水平滚动条
+            InitialOutHorizontalScroll();//实例化水平滚动条
 
             MarketMenu.MouseLeftButtonUp -= MarketMenu_MouseLeftButtonUp;
             MarketMenu.MouseLeftButtonUp += MarketMenu_MouseLeftButtonUp;
@@ -914,10 +914,10 @@ namespace H5SDK.QuotaModule.View
             InitialMarketMenu();//加载菜单
             quote_datagrid.GetDisplayColumns();//加载当前所有列
 
-            StackPanel ttt = TreeHelper.FindChild<StackPanel>(MarketMenu, "HeaderPanel");
-            if(ttt!=null)
+            StackPanel headerPanel = TreeHelper.FindChild<StackPanel>(MarketMenu, "HeaderPanel");
+            if(headerPanel!=null)
             {
-                ttt.Background = FindResource("MarketTabItemPressBackground") as Brush;
+                headerPanel.Background = FindResource("MarketTabItemPressBackground") as Brush;
             }
             quote_datagrid.ViewModel.SortDataGridSource();//排序
 
@@ -997,8 +997,8 @@ namespace H5SDK.QuotaModule.View
                     // This is the horizontal scroll position as a fraction, for example offset 150
                     // of a scrollable 600 gives 0.25. When all columns fit, ScrollableWidth is 0,
                     // and 0/0 in double arithmetic gives NaN rather than an exception.
-                    double rowIndex = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
-                    double? horOffset = quote_datagrid.MoveColumn(rowIndex, Key.Right);
+                    double rate = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
+                    double? horOffset = quote_datagrid.MoveColumn(rate, Key.Right);
                     if (horOffset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(horOffset));
@@ -1007,8 +1007,8 @@ namespace H5SDK.QuotaModule.View
                 }
                 else if (value.curKey == Key.Left)
                 {
-                    double rowIndex = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
-                    double? horOffset = quote_datagrid.MoveColumn(rowIndex, Key.Left);
+                    double rate = DataGridScrollView.HorizontalOffset / DataGridScrollView.ScrollableWidth;
+                    double? horOffset = quote_datagrid.MoveColumn(rate, Key.Left);
                     if (horOffset != null)
                     {
                         DataGridScrollView.ScrollToHorizontalOffset(Convert.ToDouble(horOffset));
@@ -1166,14 +1166,14 @@ namespace H5SDK.QuotaModule.View
                 widthItem.Add(sitem.ActualWidth); ;
             }
 
-            double totleW = 0;//布局上显示的总宽度
+            double totalWidth = 0;//布局上显示的总宽度
 
             for (int i = 0; i < widthItem.Count; i++)
             {
-                totleW += widthItem[i];
+                totalWidth += widthItem[i];
             }
 
-            if (totleW > MenuMaxWidth)
+            if (totalWidth > MenuMaxWidth)
             {
                 if (bt_leftMarketmenu.Visibility != Visibility.Visible)
                 {
