@@ -43,7 +43,7 @@ namespace H5SDK.QuotaModule.View
             {
                 ViewModel.RefreshOptionalStatus();
                 ViewModel.StartAutoRefresh();
-                ViewModel.RefrshSelectStatus();
+                ViewModel.RefreshSelectStatus();
                 // The static event holds this control while subscribed, so each ShowGridEvent
                 // needs a matching HideGridEvent; a second Show without a Hide adds a duplicate
                 // handler.
@@ -68,7 +68,7 @@ namespace H5SDK.QuotaModule.View
         /// </summary>
         protected void StockChangeEvent(COM.Model.Stock value, System.EventArgs args)
         {
-            this.ViewModel.RefrshSelectStatus();
+            this.ViewModel.RefreshSelectStatus();
         }
     }
 }

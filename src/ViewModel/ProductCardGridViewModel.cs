@@ -303,7 +303,7 @@ namespace H5SDK.QuotaModule.ViewModel
         {
             // The returned flag only says whether the request was sent. On failure the callback
             // runs at once with an empty list, which leaves card values unchanged.
-            bool isLoading = T2Service.QueryQuotaInfo(delegate (IT2ESBMessage esbmsg, DataTable dataTable)
+            bool isSent = T2Service.QueryQuotaInfo(delegate (IT2ESBMessage esbmsg, DataTable dataTable)
         {
             // 管理委托统计表
             COM.T2.T2Helper.ChangeCMDDateTable(313742, dataTable);
@@ -318,7 +318,7 @@ namespace H5SDK.QuotaModule.ViewModel
                 callback?.Invoke(mergedList);
             });
         });
-            if (!isLoading)
+            if (!isSent)
             {
                 callback?.Invoke(new List<QuotoInfoModel>());
             }
@@ -433,7 +433,7 @@ namespace H5SDK.QuotaModule.ViewModel
         /// <summary>
         /// 刷新选择状态高亮
         /// </summary>
-        public void RefrshSelectStatus()
+        public void RefreshSelectStatus()
         {
             if (ProductCards == null || ProductCards.Count == 0)
                 return;
