@@ -245,8 +245,7 @@ namespace H5SDK.QuotaModule
                 // watchlist.
                 foreach (var item in Database.OptionStockList[typeName])
                 {
-                    var stockdeepCopy = GlobalData.DeepCopyByXml<CCERStock>(item);
-                    stockList.Add(stockdeepCopy);
+                    stockList.Add(GlobalData.DeepCopyByXml<CCERStock>(item));
                 }
             }
             else//市场板块
@@ -278,7 +277,6 @@ namespace H5SDK.QuotaModule
         //根据市场名字获取市场代码
         public string GetMarketCode(string MarketName)
         {
-            string finaceMic = string.Empty;
             return marketList.Where(q => q.FinanceName == MarketName).Select(q => q.FinanceMic).FirstOrDefault();
 
         }
@@ -364,7 +362,7 @@ namespace H5SDK.QuotaModule
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         //保存失败，
-                        var _temp = HsMessageBox.Show(Application.Current.MainWindow, XmlGlobal.GB_MessageBoxDic["ImportFail"] + result, CBGEXConfig.MsgInfo, System.Windows.MessageBoxButton.OK);
+                        HsMessageBox.Show(Application.Current.MainWindow, XmlGlobal.GB_MessageBoxDic["ImportFail"] + result, CBGEXConfig.MsgInfo, System.Windows.MessageBoxButton.OK);
                     }));
                 }
             };
@@ -377,7 +375,6 @@ namespace H5SDK.QuotaModule
         /// <returns></returns>
         public DataTable GetSaveFileStocks(string sheetname, List<Stock> stockDataSource)
         {
-            DataTable dataTable = new DataTable();
             // Only columns marked visible in "ssDataGrid" are exported, in the order qtCol
             // enumerates them, with their headers as column titles.
             Dictionary<string, string> qtCol = GetQuotationCols(QuotationCol.GetDatagrid("ssDataGrid").LstCols);
@@ -389,27 +386,27 @@ namespace H5SDK.QuotaModule
                 foreach (var x in qtCol)
                 {
                     var _property = _Stock.GetType().GetProperty(x.Key);
-                    string vaule = string.Empty;
+                    string value = string.Empty;
                     // "Order" is not read from the stock. It is the 1-based position in
                     // stockDataSource, so the third row gets "3".
                     if (x.Key.Equals("Order"))
                     {
-                        vaule = (i + 1).ToString();
+                        value = (i + 1).ToString();
                     }
                     else
                     {
                         // Every other visible column name must be a public property of the stock's
                         // runtime type. A null value is written as an empty cell.
-                        vaule = Convert.ToString(_property.GetValue(_Stock, null));
+                        value = Convert.ToString(_property.GetValue(_Stock, null));
                     }
 
                     // The sign is only appended to the text, with no scaling: "1.25" becomes
                     // "1.25%".
                     if (x.Key.Equals("PxChangeRate") || x.Key.Equals("TurnOverRatio") || x.Key.Equals("Amplitude") || x.Key.Equals("PeRate") || x.Key.Equals("EntrustRate"))
                     {
-                        vaule += "%";
+                        value += "%";
                     }
-                    valueList.Add(vaule);
+                    valueList.Add(value);
                 }
                 strList.Add(valueList);
             }
@@ -418,7 +415,6 @@ namespace H5SDK.QuotaModule
         //保存表格转Excel表格
         public List<List<string>> GetSaveFileStocks(List<Stock> stockDataSource)
         {
-            DataTable dataTable = new DataTable();
             Dictionary<string, string> qtCol = GetQuotationCols(QuotationCol.GetDatagrid("ssDataGrid").LstCols);
             List<List<string>> strList = new List<List<string>>();
             foreach (var _Stock in stockDataSource)
@@ -430,9 +426,9 @@ namespace H5SDK.QuotaModule
 
                     // This overload has no "Order" or percent handling, so every visible column,
                     // "Order" included, is read as a property.
-                    string vaule = Convert.ToString(_property.GetValue(_Stock, null));
+                    string value = Convert.ToString(_property.GetValue(_Stock, null));
 
-                    valueList.Add(vaule);
+                    valueList.Add(value);
                 }
                 strList.Add(valueList);
             }

@@ -174,11 +174,11 @@ namespace H5SDK.QuotaModule.ViewModel
 
             // key值：上证
             // key值的item，Key值：板块code Value值：板块name
-            foreach (var plateArean in SnapShotCaches.Instance.AllplateDic)
+            foreach (var marketPlates in SnapShotCaches.Instance.AllplateDic)
             {
-                if (MarketList.Contains(plateArean.Key))
+                if (MarketList.Contains(marketPlates.Key))
                 {
-                    plateDic.Add(plateArean.Key, plateArean.Value);
+                    plateDic.Add(marketPlates.Key, marketPlates.Value);
                 }
 
             }
@@ -303,8 +303,7 @@ namespace H5SDK.QuotaModule.ViewModel
                 stockobSource = new List<CCERStock>();
                 foreach (var item in snapshotList)
                 {
-                    string containstr = "INDEX";
-                    if (!(item.Key as string).Contains(containstr))
+                    if (!item.Key.Contains("INDEX"))
                     {
                         foreach (var stock in item.Value)
                         {
@@ -442,11 +441,11 @@ namespace H5SDK.QuotaModule.ViewModel
         public ObservableCollection<CCERStock> GetStocksByName(string name)
         {
             ObservableCollection<CCERStock> stocks = new ObservableCollection<CCERStock>();
-            string plateCode = GetMarketCode(name);
+            string marketCode = GetMarketCode(name);
             // A market name is tried before a board name.
-            if (!string.IsNullOrEmpty(plateCode))
+            if (!string.IsNullOrEmpty(marketCode))
             {
-                stocks = GetStocksByCode(plateCode);
+                stocks = GetStocksByCode(marketCode);
             }
             else
             {
@@ -532,11 +531,11 @@ namespace H5SDK.QuotaModule.ViewModel
         }
 
 
-        public void ChangeSellColumnHeader(string buyQuotaTypeName)
+        public void ChangeSellColumnHeader(string sellQuotaTypeName)
         {
 
             // Set to null when no group has this name.
-            this.SellQuotationCol = XmlGlobal.HqDatagridHelper.LstGroup.Where(q => q.GroupName == buyQuotaTypeName).FirstOrDefault(); ;
+            this.SellQuotationCol = XmlGlobal.HqDatagridHelper.LstGroup.Where(q => q.GroupName == sellQuotaTypeName).FirstOrDefault(); ;
 
         }
 
@@ -597,7 +596,6 @@ namespace H5SDK.QuotaModule.ViewModel
         /// <returns></returns>
         public DataTable GetSaveFileStocks(string sheetname, List<Stock> stockDataSource)
         {
-            DataTable dt = new DataTable();
             // Export columns always come from the buy column group's ssDataGrid layout, whichever
             // grid is shown. BuyQuotationCol must be set before exporting.
             Dictionary<string, string> dicCols = GetQuotationCols(this.BuyQuotationCol.GetDatagrid(ShiGeGridName.ssDataGrid.ToString()).LstCols);
@@ -646,7 +644,6 @@ namespace H5SDK.QuotaModule.ViewModel
         /// <returns></returns>
         public List<List<string>> GetSaveFileStocks(List<Stock> stockDataSource)
         {
-            DataTable dt = new DataTable();
             // Raw property text only, with no row numbering or percent suffix.
             Dictionary<string, string> dicCols = GetQuotationCols(this.BuyQuotationCol.GetDatagrid(ShiGeGridName.ssDataGrid.ToString()).LstCols);
             List<List<string>> dataList = new List<List<string>>();
