@@ -89,7 +89,7 @@ namespace H5SDK.QuotaModule
         /// 自选板块中字符串"我的板块"
         /// </summary>
         private string strOptPlateMange;
-        public string str_optPlateMange
+        public string str_optPlateManage
         {
             get { return strOptPlateMange; }
             set { strOptPlateMange = value; }
@@ -102,7 +102,7 @@ namespace H5SDK.QuotaModule
 
         public QuotationGridViewModel()
         {
-            str_optPlateMange = XMLForTxtHelper.GetMainContent("OptionalPlatrMange", "StrMyPlate");
+            str_optPlateManage = XMLForTxtHelper.GetMainContent("OptionalPlatrMange", "StrMyPlate");
             GetOptionalTabItems();
         }
 
@@ -113,7 +113,7 @@ namespace H5SDK.QuotaModule
         {
             // Watchlist names come first, and the "my plate" tab is always added last.
             OptionalTabItems = new ObservableCollection<string>(Database.OptionStockList.Keys);
-            OptionalTabItems.Add(str_optPlateMange);
+            OptionalTabItems.Add(str_optPlateManage);
           
         }
 

@@ -44,7 +44,7 @@ namespace H5SDK.QuotaModule
         /// <summary>
         /// 自选 公共
         /// </summary>
-        public string str_optPlateMange { get; set; }
+        public string str_optPlateManage { get; set; }
 
         public ObservableCollection<string> OptionalTabItems
         {
@@ -87,7 +87,7 @@ namespace H5SDK.QuotaModule
         public QuotationGridViewModel()
         {
             //自选和对照
-            str_optPlateMange = XMLForTxtHelper.GetMainContent("MainDisplay/MarketUc/ColSet/Display", "OptPlateMange");
+            str_optPlateManage = XMLForTxtHelper.GetMainContent("MainDisplay/MarketUc/ColSet/Display", "OptPlateMange");
             GetOptionalTabItems();
         }
 

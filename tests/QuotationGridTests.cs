@@ -45,7 +45,7 @@ namespace H5SDK.QuotaModule.Tests
 
             Assert.Equal(new[] { "CEA" }, screen.MarketList);
             Assert.Equal(new[] { "CEA.GEN", "CEA.INDEX" }, screen.plateDic["CEA"].Keys);
-            Assert.Equal(new[] { Host.Watchlist, "关注减排", screen.str_optPlateMange }, screen.OptionalTabItems);
+            Assert.Equal(new[] { Host.Watchlist, "关注减排", screen.str_optPlateManage }, screen.OptionalTabItems);
             // The first entry (all markets) lists the plates' products, index plates left out.
             Assert.Equal(new[] { "CEA2501", "CEA2401" }, Codes(Grid(screen.SelectStockCodeList("ALL", "")).StockDataSource));
         }

@@ -915,7 +915,7 @@ namespace H5SDK.QuotaModule.View
             }
             string selectedName = splitButton.SelectedItem.ToString();
             //自选板块管理
-            if (selectedName == this.ViewModel.str_optPlateMange)
+            if (selectedName == this.ViewModel.str_optPlateManage)
             {
                 Window win = new EIRT.Controls.CustomSel();
                 win.Owner = Application.Current.MainWindow;

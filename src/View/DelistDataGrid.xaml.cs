@@ -1033,7 +1033,7 @@ namespace H5SDK.QuotaModule.View
 
             // The management entry opens the board editor instead of filtering. Afterwards the tab
             // items are reloaded and the current tab is re-queried.
-            if (market == this.ViewModel.str_optPlateMange)
+            if (market == this.ViewModel.str_optPlateManage)
             {
                 Window win = new CustomSel();
                 win.Owner = Application.Current.MainWindow;

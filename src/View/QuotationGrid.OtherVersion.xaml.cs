@@ -781,7 +781,7 @@ namespace H5SDK.QuotaModule.View
             string k = (splitButton.SelectedItem).ToString();
             // The management entry opens the watchlist editor; afterwards group names are reloaded
             // and the current tab is reloaded in place.
-            if (k == ViewModel.str_optPlateMange)
+            if (k == ViewModel.str_optPlateManage)
             {
                 Window window = new CustomSel();
                 window.Owner = Application.Current.MainWindow;

@@ -842,7 +842,7 @@ namespace H5SDK.QuotaModule.View
             var items = new ObservableCollection<string>(ViewModel.OptionalTabItems);
 
             string marketDataTag = splitBt.SelectedItem.ToString();//界面展示的值
-            if (marketDataTag == ViewModel.str_optPlateMange)//自选版块与管理菜单
+            if (marketDataTag == ViewModel.str_optPlateManage)//自选版块与管理菜单
             {
                 Window sam = new CustomSel();
                 sam.Owner = Application.Current.MainWindow;
