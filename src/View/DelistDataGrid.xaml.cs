@@ -1127,7 +1127,7 @@ namespace H5SDK.QuotaModule.View
             if (GlobalData.AllCDList.Count > 0)
             {
                 this.cmbArea.ItemsSource = GlobalData.AllCDList["CCERArea"];
-                this.cmbProjectType.ItemsSource = GlobalData.AllCDList["CCERProject"]; ;
+                this.cmbProjectType.ItemsSource = GlobalData.AllCDList["CCERProject"];
             }
 
             if (CBGEXConfig.IsDevelopMode)

@@ -183,13 +183,13 @@ namespace H5SDK.QuotaModule.View
         /// <summary>
         /// 设置浏览盘
         /// </summary>
-        /// <param name="isBrowshMarket">true:浏览盘,false:非浏览盘</param>
-        public void setBrowshMarket(bool isBrowshMarket)
+        /// <param name="isBrowseMarket">true:浏览盘,false:非浏览盘</param>
+        public void setBrowshMarket(bool isBrowseMarket)
         {
             // Both grids are used without null checks, so this must only be called after
             // InitializeComponent.
-            buy_entrustMatchGrid.SetBrowshStatus(isBrowshMarket);
-            sell_entrustMatchGrid.SetBrowshStatus(isBrowshMarket);
+            buy_entrustMatchGrid.SetBrowseStatus(isBrowseMarket);
+            sell_entrustMatchGrid.SetBrowseStatus(isBrowseMarket);
             RefreshAllData();
         }
 

@@ -1163,7 +1163,7 @@ namespace H5SDK.QuotaModule.View
                 // generated, because ContainerFromItem returns null before that.
                 sitem.Visibility = Visibility.Visible;
                 listItem.Add(sitem);
-                widthItem.Add(sitem.ActualWidth); ;
+                widthItem.Add(sitem.ActualWidth);
             }
 
             double totalWidth = 0;//布局上显示的总宽度

@@ -526,7 +526,7 @@ namespace H5SDK.QuotaModule.ViewModel
         {
 
             // Set to null when no group has this name.
-            this.BuyQuotationCol = XmlGlobal.HqDatagridHelper.LstGroup.Where(q => q.GroupName == buyQuotaTypeName).FirstOrDefault(); ;
+            this.BuyQuotationCol = XmlGlobal.HqDatagridHelper.LstGroup.Where(q => q.GroupName == buyQuotaTypeName).FirstOrDefault();
 
         }
 
@@ -535,7 +535,7 @@ namespace H5SDK.QuotaModule.ViewModel
         {
 
             // Set to null when no group has this name.
-            this.SellQuotationCol = XmlGlobal.HqDatagridHelper.LstGroup.Where(q => q.GroupName == sellQuotaTypeName).FirstOrDefault(); ;
+            this.SellQuotationCol = XmlGlobal.HqDatagridHelper.LstGroup.Where(q => q.GroupName == sellQuotaTypeName).FirstOrDefault();
 
         }
 

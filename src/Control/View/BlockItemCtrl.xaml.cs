@@ -59,7 +59,6 @@ namespace H5SDK.QuotaModule.Control.View
         private void HsButton_Loaded(object sender, RoutedEventArgs e)
         {
             HsButton bt = sender as HsButton;
-            var block = bt.Tag;
             HsContextMenu hm = new HsContextMenu();
             hm.IsPolygonVisible = Visibility.Collapsed;
 

@@ -392,7 +392,7 @@ namespace H5SDK.QuotaModule.Control.View
 
             // The scroll viewers exist only after the templates are applied, which is why they are
             // looked up on Loaded.
-            DataGridScrollView = UICommerHelp.GetChildObject<ScrollViewer>(ssDataGrid, "DG_ScrollViewer"); ;
+            DataGridScrollView = UICommerHelp.GetChildObject<ScrollViewer>(ssDataGrid, "DG_ScrollViewer");
             listboxScrollView = UICommerHelp.GetChildObjects<ScrollViewer>(this.lb_dekist, typeof(ScrollViewer)).FirstOrDefault();
             if (DataGridScrollView != null)
             {

@@ -56,9 +56,9 @@ namespace H5SDK.QuotaModule.Control.View
 			}
 		}
 
-		public void SetBrowshStatus(bool browshStatus)
+		public void SetBrowseStatus(bool browseStatus)
 		{
-			ViewModel.IsBrowseMarket = browshStatus;
+			ViewModel.IsBrowseMarket = browseStatus;
 		}
 
 		public void RegeditDataGridEvent()

@@ -294,7 +294,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
 
             if (StockDataSource != null && StockDataSource.Count > 0)
             {
-                UcfContext.LogInfo("CreatSourceData：3, StockDataSource.Count is " + StockDataSource.Count);
+                UcfContext.LogInfo("CreateSourceData：3, StockDataSource.Count is " + StockDataSource.Count);
                 // With no selection, the first row becomes selected and the quote target.
                 // Subscription then happens before the early return.
                 if (DataGridSelectItem == null)

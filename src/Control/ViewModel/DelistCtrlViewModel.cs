@@ -211,11 +211,11 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             var newCount = StockSourceBefSort.Count;
             var oldCount = StockDataSource.Count;
 
-            UcfContext.LogInfo("CreatSourceData：newCount is:" + newCount + ",oldCount is:" + oldCount, null);
+            UcfContext.LogInfo("CreateSourceData：newCount is:" + newCount + ",oldCount is:" + oldCount, null);
 
             if (newCount <= oldCount)
             {
-                UcfContext.LogInfo("CreatSourceData：1 ", null);
+                UcfContext.LogInfo("CreateSourceData：1 ", null);
                 // tmp keeps the rows as they were before any removals, so removing by object trims
                 // the tail without index shifts. Example: with 5 old rows and 3 new ones, rows 0-2
                 // are overwritten and tmp[3] and tmp[4] are removed.
@@ -235,7 +235,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             }
             else
             {
-                UcfContext.LogInfo("CreatSourceData：2 ", null);
+                UcfContext.LogInfo("CreateSourceData：2 ", null);
                 for (int i = 0; i < newCount; i++)
                 {
                     if (i < oldCount)
@@ -254,7 +254,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             }
             if (StockDataSource != null && StockDataSource.Count > 0)
             {
-                UcfContext.LogInfo("CreatSourceData：3, StockDataSource.Count is " + StockDataSource.Count, null);
+                UcfContext.LogInfo("CreateSourceData：3, StockDataSource.Count is " + StockDataSource.Count, null);
                 // With no previous selection, the first row is selected, and QuoteStock is taken
                 // from the source list rather than the grid row.
                 if (DataGridSelectItem == null)

@@ -329,7 +329,7 @@ namespace H5SDK.QuotaModule.Control.ViewModel
             // QuoteStock are left unchanged.
             if (StockDataSource != null && StockDataSource.Count > 0)
             {
-                UcfContext.LogInfo("CreatSourceData：3, StockDataSource.Count is " + StockDataSource.Count);
+                UcfContext.LogInfo("CreateSourceData：3, StockDataSource.Count is " + StockDataSource.Count);
                 // The selection is kept by ProdCode across rebuilds. If there is no selection, or
                 // its code is not in the source list, the first row is taken.
                 if (DataGridSelectItem == null)
